@@ -1,0 +1,60 @@
+using ClassControl.Business.UseCase.EventUseCase;
+using ClassControl.Common;
+using ClassControl.Domain.Contracts.Http;
+using ClassControl.Domain.Contracts.Repository;
+using ClassControl.Domain.Contracts.SignalR;
+using ClassControl.Domain.Enums;
+using ClassControl.Domain.Models;
+using ClassControl.Domain.Models.ClassControl;
+using ClassControl.Domain.Models.Classroom;
+using ClassControl.Domain.Models.DeviceControl;
+using ClassControl.Domain.Models.Http.Response;
+using ClassControl.Domain.Models.SignalR;
+using ClassControl.Domain.Models.SignalR.Report;
+using System.Net;
+
+
+namespace ClassControl.Business.UseCase.HttpUseCase
+{
+    public class DeleteClassroomEvent : BaseEvent<DeviceControlPayload, CommonEventOutput>
+    {
+        private IRepository hd;
+
+        public DeleteClassroomEvent(IRepository repository)
+        {
+            hd = repository;
+        }
+
+        protected override async Task<CommonEventOutput> ExecuteEvent(DeviceControlPayload data, bool showUIUpdate)
+        {
+            if (data is ClassroomDeleteEvent classroomDelete)
+            {
+                try
+                {
+                    hd.RemoveRoomById(data.ClassId);
+
+                    var navigationState = hd.GetCurrentState();
+                    if(navigationState == NavigationState.JoinedClassControl)
+                    {
+                        var roomData = hd.GetCurrentStateData() as Classroom;
+                        if(roomData != null)
+                        {
+                            if(roomData.Id.ToString() == classroomDelete.EventTypeValue)
+                            {
+                                hd.NavigateBack();
+                            }
+                        }
+                    }
+                    Logger. I("[DeleteClassroomEvent] delete classroom event complete");
+                    return new(true, null, HttpStatusCode.OK);
+                }
+                catch (Exception ex)
+                {
+                    Logger.E(ex, $"[DeleteClassroomEvent] Error handling event: {ex.Message}");
+                }
+            }
+
+            return new(false, null, HttpStatusCode.OK);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ClassControl.Domain.Contracts.Control;
+
+public interface IToastService
+{
+    void ShowToast(string resourceKey);
+}

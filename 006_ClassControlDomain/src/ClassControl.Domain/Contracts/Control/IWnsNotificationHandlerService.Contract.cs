@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Contracts.Control;
+
+public interface IWnsNotificationHandlerService
+{
+    void Initialize();
+    void Dispose();
+}

@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Contracts.NativeTask;
+
+public interface INativeTask
+{
+    string TaskName { get; }
+    object? Execute(object data, bool OnSeprateThread = false);
+}

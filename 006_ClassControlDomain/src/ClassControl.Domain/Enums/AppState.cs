@@ -1,0 +1,10 @@
+namespace ClassControl.Domain.Enums;
+
+public enum AppState
+{
+    Visible,
+    Hidden,
+    Minimized,
+    Maximized,
+    Unknown
+}

@@ -1,0 +1,8 @@
+namespace ClassControl.Domain.Enums.Classroom;
+
+public enum JoinStatus
+{
+    Joined,
+    Not_Logged_In,
+    Removed
+}

@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Enums.Classroom;
+
+public enum StudentStatus
+{
+    Active,
+    Removed
+}

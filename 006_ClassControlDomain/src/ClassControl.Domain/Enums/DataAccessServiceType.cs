@@ -1,0 +1,10 @@
+namespace ClassControl.Domain.Enums;
+
+public enum DataAccessServiceType
+{
+    NavigationState,
+    UserInfo,
+    Rooms,
+    LiveKitToken,
+    WindowState
+}

@@ -1,0 +1,9 @@
+namespace ClassControl.Domain.Enums;
+
+public enum DataChangeType
+{
+    Added,
+    Updated,
+    Removed,
+    Cleared
+}

@@ -1,0 +1,11 @@
+namespace ClassControl.Domain.Enums;
+
+public enum DatabaseType
+{
+    NavigationState,
+    UserInfo,
+    Rooms,
+    LiveKitToken,
+    WindowState,
+    AppInfo
+}

@@ -1,0 +1,9 @@
+namespace ClassControl.Domain.Enums.DeviceControl;
+
+public enum ScreenShareRequestState
+{
+    DEFAULT,
+    REQUESTED,
+    ACCEPTED,
+    DENIED
+}

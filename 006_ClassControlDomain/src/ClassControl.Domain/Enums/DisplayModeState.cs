@@ -1,0 +1,8 @@
+namespace ClassControl.Domain.Enums;
+
+public enum DisplayModeState
+{
+    PcOnly,
+    MultiDisplay,
+    ExternalOnly
+}

@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Enums;
+
+public enum LockNavigationState
+{
+    LockScreen,
+    FocusBackground
+}

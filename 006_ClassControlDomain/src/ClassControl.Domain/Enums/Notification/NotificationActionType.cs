@@ -1,0 +1,8 @@
+namespace ClassControl.Domain.Enums.Notification;
+
+public enum NotificationActionType
+{
+    Clicked,
+    Action,
+    Dismiss
+}

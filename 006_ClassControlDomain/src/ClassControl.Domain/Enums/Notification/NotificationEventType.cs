@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Enums.Notification;
+
+public enum NotificationEventType
+{
+    MUTE_AUDIO,
+    UNMUTE_AUDIO
+}

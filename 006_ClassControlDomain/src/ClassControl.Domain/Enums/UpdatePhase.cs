@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Enums;
+
+public enum UpdatePhase
+{
+    Staging,
+    Installing
+}

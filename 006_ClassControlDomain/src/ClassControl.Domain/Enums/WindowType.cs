@@ -1,0 +1,11 @@
+namespace ClassControl.Domain.Enums;
+
+public enum WindowType
+{
+    Application,
+    System,
+    Dialog,
+    Tool,
+    Popup,
+    Unknown
+}

@@ -1,0 +1,10 @@
+using System.Text.Json.Serialization;
+
+namespace ClassControl.Domain.Models.DeviceControl
+{
+    public class AutoJoinClassroomEvent : DeviceControlPayload
+    {
+        [JsonPropertyName("classId")]
+        public string? ClassId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace ClassControl.Domain.Models.Http.Request
+{
+    public class GetRoomByIdTaskRequest
+    {
+        public string ClassroomId;
+    }
+}

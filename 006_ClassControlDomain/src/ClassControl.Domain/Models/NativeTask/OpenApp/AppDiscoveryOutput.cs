@@ -1,0 +1,14 @@
+using ClassControl.Domain.Enums.AppDiscovery;
+
+namespace ClassControl.Domain.Models.NativeTask.OpenApp;
+
+/// <summary>
+/// Output structure for app discovery task (domain)
+/// </summary>
+public class AppDiscoveryOutput
+{
+    /// <summary>
+    /// Gets or sets the discovered applications
+    /// </summary>
+    public List<AppInfo> Applications { get; set; } = new();
+}

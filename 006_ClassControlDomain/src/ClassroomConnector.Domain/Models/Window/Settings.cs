@@ -1,0 +1,11 @@
+using ClassControl.Domain.Enums.Classroom;
+
+namespace ClassControl.Domain.Models
+{
+    public class Settings
+    {
+        public bool IsNetworkLost { get; set; }
+        public SettingStatus.LanguageStatus Language { get; set; } = SettingStatus.LanguageStatus.Korean;
+        public SettingStatus.AutoUpdateStatus AutoUpdate { get; set; } = SettingStatus.AutoUpdateStatus.UsingWifiOnly;
+    }
+}
