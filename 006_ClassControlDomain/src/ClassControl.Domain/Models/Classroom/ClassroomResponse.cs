@@ -6,7 +6,7 @@ namespace ClassControl.Domain.Models.Classroom
 public class ClassroomResponse
 {
     [JsonPropertyName("content")]
-    public List<ClassControl.Domain.Models.Classroom.Classroom> Content { get; set; }
+    public List<global::ClassControl.Domain.Models.Classroom.Classroom> Content { get; set; }
     
     [JsonPropertyName("page")]
     public int Page { get; set; }

@@ -23,7 +23,7 @@ public class DeviceControlEventConverter : JsonConverter<DeviceControlEvent>
             if (root.TryGetProperty("payload", out var payloadEl))
             {
                 DeviceControlPayload? payload;
-                var eventTypeEnum = Enum.TryParse<DeviceControlType>(type, true, out var parsedType) ? parsedType : DeviceControlType.NONE;
+                var eventTypeEnum = Enum.TryParse<DeviceControlType>(type, true, out var parsedType) ? parsedType : DeviceControlType.Unknown;
                 switch (eventTypeEnum)
                 {
                     case DeviceControlType.CONNECTED:

@@ -30,7 +30,7 @@ namespace ClassControl.Domain.Models.Notice
                 var typeString = typeProp.GetString();
                 var dataType = Enum.TryParse<NoticeDataType>(typeString, true, out var parsed)
                     ? parsed
-                    : NoticeDataType.Unknown;
+                    : NoticeDataType.UNKNOWN;
 
                 NoticeBaseContent res = dataType switch
                 {

@@ -1,4 +1,5 @@
 using ClassControl.Domain.Enums.Classroom;
+using SettingStatus = ClassControl.Domain.Enums.Classroom.SettingStatus;
 
 namespace ClassControl.Domain.Models
 {

@@ -1,4 +1,3 @@
-using ClassControl.Domain.Enums.AppDiscovery;
 
 namespace ClassControl.Domain.Models.NativeTask.OpenApp;
 
