@@ -49,8 +49,8 @@ namespace Database.Repositories
             var deviceControlClassData = new DeviceControlClassData
             {
                 classId = null,
-                AskToShareRequest = ScreenShareRequestState.NULL,
-                AskToLeave = AskToLeaveRequestState.NULL,
+                AskToShareRequest = ScreenShareRequestState.DEFAULT,
+                AskToLeave = AskToLeaveRequestState.DEFAULT,
                 CurrentScreenSharerId = string.Empty,
                 IsScreenLockEnable = ControlState.NULL,
                 IsFocusActive = ControlState.NULL,

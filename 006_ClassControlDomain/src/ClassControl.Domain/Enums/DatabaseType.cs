@@ -7,5 +7,13 @@ public enum DatabaseType
     Rooms,
     LiveKitToken,
     WindowState,
-    AppInfo
+    AppInfo,
+
+    /* the store selectors of DatabaseFactory and DataStoreManager, in the same order */
+    InMemory = NavigationState,
+    InMemory1 = UserInfo,
+    InMemory2 = Rooms,
+    InMemory3 = LiveKitToken,
+    InMemory4 = WindowState,
+    InMemory5 = AppInfo
 }

@@ -21,5 +21,7 @@ public enum NavigationState
     WebView,
     LicensePage,
     UpdateProgress,
-    OpenSourceLicense
+    OpenSourceLicense,
+    /* where ClearAll (logout) leaves the app; no page of its own */
+    ConnectivityDoctor
 }

@@ -13,5 +13,20 @@ public enum RepositoryCallbackType
     GROUPS,
     TIMER_EXTEND,
     STUDENT_REFRESH,
-    SCREEN_SHARE_DIALOG
+    SCREEN_SHARE_DIALOG,
+    /* one classroom updated (Repository.SetRoomById) */
+    SingleClassroomUpdate,
+
+    /* the names callers use */
+    ClassroomData = ALL_ROOMS,
+    UserData = USER_INFO,
+    WindowState = WINDOW_STATE,
+    LivekitTokenData = LIVEKIT_TOKEN,
+    NavigationState = NAVIGATION_STATE,
+    AppData = APP_INFO,
+    NoticeData = STUDENT_NOTICES,
+    DeviceControlClassData = DEVICE_CONTROL_CLASS_DATA,
+    GroupData = GROUPS,
+    /* the pending screen share the teacher allowed: shows the screen share dialog */
+    ScreenShareStarted = SCREEN_SHARE_DIALOG
 }

@@ -28,7 +28,7 @@ namespace Database.InMemoryStore
         public ScreenShareRequestState getAskForShareState()
         {
             if (_data is null)
-                return ScreenShareRequestState.None;
+                return ScreenShareRequestState.DEFAULT;
             return GetData().AskToShareRequest;
         }
 
@@ -40,7 +40,7 @@ namespace Database.InMemoryStore
         public AskToLeaveRequestState getAskToLeaveState()
         {
             if (_data is null)
-                return AskToLeaveRequestState.None;
+                return AskToLeaveRequestState.DEFAULT;
             return GetData().AskToLeave;
         }
 

@@ -43,7 +43,8 @@ namespace Database.SQLiteStore
         protected virtual string GetDefaultDatabasePath()
         {
             var userDbFolder = Path.Combine(
-                ApplicationData.Current.LocalFolder.Path,
+                // CLASSCONTROL_DATA_DIR: data folder for an unpackaged run (no ApplicationData there)
+                Environment.GetEnvironmentVariable("CLASSCONTROL_DATA_DIR") ?? ApplicationData.Current.LocalFolder.Path,
                 "Quavilor", "ClassControl","UserDatabases");
 
             // 폴더가 없으면 생성
