@@ -9,5 +9,13 @@ public enum AppType
     MicrosoftStoreUWP,
     MicrosoftStoreWin32,
     SystemApp,    // Windows system applications
-    PWA           // Progressive Web Apps
+    PWA,          // Progressive Web Apps
+    Steam,        // Steam games (launched through their shell app id)
+    UserCustom,   // Apps added by path
+
+    // Spellings the callers use
+    Desktop = Win32,
+    Win32Native = Win32,
+    WinUI = UWP,
+    UWPWin32 = MSIX
 }

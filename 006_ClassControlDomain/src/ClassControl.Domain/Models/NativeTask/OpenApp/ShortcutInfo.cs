@@ -28,5 +28,5 @@ public class ShortcutInfo
     /// <summary>
     /// Gets or sets the publisher/company name
     /// </summary>
-    public object? PublisherName { get; set; }
+    public string? PublisherName { get; set; }
 }
