@@ -24,5 +24,17 @@ public enum NativeTaskType
     MaximizeApps,
     MinimizeOwnApp,
     CloseStartMenu,
-    TouchGesturesControl
+    TouchGesturesControl,
+    SignOutWindow,
+
+    // Spellings the callers use
+    UWPAppDiscover = DiscoverUWPApps,
+    Win32AppDiscover = DiscoverWin32Apps,
+    AppLaunch = LaunchApp,
+    CLOSE_APP = CloseApp,
+    UnBlockKeyboard = UnblockKeyboard,
+    MINIMIZE_APPS = MinimizeApps,
+    MaximiseApps = MaximizeApps,
+    MaximiseOwnApps = MinimizeOwnApp,
+    TouchGestureControl = TouchGesturesControl
 }
