@@ -26,6 +26,8 @@ public class GenerateXamlCodeBehind : Task
     [Required] public ITaskItem[] Pages { get; set; }
     [Required] public string ProjectDirectory { get; set; }
     [Required] public string OutputDirectory { get; set; }
+    // Namespace of the XAML compiler's type table (RootNamespace.AssemblyName_XamlTypeInfo), which App code may import.
+    public string TypeInfoNamespace { get; set; }
     [Output] public ITaskItem[] Generated { get; set; }
 
     public override bool Execute()
@@ -54,6 +56,8 @@ public class GenerateXamlCodeBehind : Task
             string code;
             try { code = Generate(root, cls, rel.Replace('\\', '/')); }
             catch (Exception e) { Log.LogError(null, null, null, file, 0, 0, 0, 0, e.Message); continue; }
+            if (page.GetMetadata("IsApplication") == "true" && !string.IsNullOrEmpty(TypeInfoNamespace))
+                code += "\n// The XAML compiler's type table lives here on Windows; only the namespace is declared.\nnamespace " + TypeInfoNamespace + " { }\n";
             var target = Path.Combine(outDir, cls + ".g.cs");
             if (!File.Exists(target) || File.ReadAllText(target) != code) File.WriteAllText(target, code);
             outputs.Add(new TaskItem(target));

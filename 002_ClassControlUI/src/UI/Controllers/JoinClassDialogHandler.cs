@@ -1,13 +1,9 @@
 using ClassControl.CommonUtils.Helpers;
-using ClassControl.CommonUtils.Utils;
 using ClassControl.Common;
-using ClassControl.Domain.Constants;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Models.Classroom;
 using ClassControl.Domain.Models.DeviceControl;
 using ClassControl.Provider;
-using ClassControl.Provider.Helpers;
-using ClassControl.UI.CommonUtils.Constants;
 using ClassControl.UI.ViewModel;
 using Microsoft.UI;
 using Microsoft.UI.Xaml;
@@ -81,14 +77,14 @@ namespace ClassControl.UI.Controllers
             _digitContent = DialogHelper.CreateDigitInputDialogContent(
                 _resourceLoader.GetString("DREAM_SCLS_HEADER_JOIN_NEW_CLASS"),
                 _resourceLoader.GetString("DREAM_SCLS_BODY_ENTER_THE_CLASS_CODE_FROM_YOUR_TEACHER"),
-                maxLength: ClassCodeLength,
-                onCompleteCallback: (isComplete) =>
+                digitCount: ClassCodeLength,
+                onCodeCompletenessChanged: (isComplete) =>
                 {
                     joinButton.IsEnabled = isComplete;
                     joinButton.Opacity = isComplete ? 1.0 : 0.4;
                 },
-                joinButton: joinButton,
-                closeButton: closeButton
+                primaryButton: joinButton,
+                secondaryButton: closeButton
             );
 
             _errorTextBlock = _digitContent.ErrorTextBlock;
@@ -125,11 +121,11 @@ namespace ClassControl.UI.Controllers
                 "",
                 _digitContent.Content,
                 new[] { "", "" },
-                closeHandler: null,
-                viewHandler: null,
-                deleteHandler: null,
-                onDismiss: null,
-                onDialogCreated: (dialog) =>
+                dialogHandler: null,
+                buttonTypes: null,
+                action1Handler: null,
+                action2Handler: null,
+                dialogCreatedCallback: (dialog) =>
                 {
                     _dialog = dialog;
                     _dialog.KeyDown += OnDialogKeyDown;

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using ClassControl.CommonUtils.Utils;
 using ClassControl.Domain.Enums.DeviceControl;
 using ClassControl.Provider;
 using Microsoft.UI.Xaml;
@@ -38,8 +37,8 @@ namespace ClassControl.UI.Controllers
         {
             UI.View.Home.Components.EndSharingWindow.EndSharingRequested += OnEndSharingRequested;
             _deviceControlCallbackId = ServiceProvider.Repository.AddCallback(
-                callbackKey: "MainWindowDialogService_DeviceControl",
-                callbackType: Domain.Enums.RepositoryCallbackType.DeviceControlClass,
+                callbackId: "MainWindowDialogService_DeviceControl",
+                type: Domain.Enums.RepositoryCallbackType.DeviceControlClass,
                 callback: OnDeviceControlClassDataChanged);
         }
 
@@ -165,7 +164,7 @@ namespace ClassControl.UI.Controllers
                 var policyAction = new Domain.Models.DeviceControl.StudentActionEvent()
                 {
                     Type = "CLASS_POLICY_UPDATE",
-                    EventTypeKey = DeviceControlEventType.ScreenShare.ToString(),
+                    EventTypeKey = DeviceControlEventType.SCREEN_SHARE.ToString(),
                     SenderId = currentUser.Id ?? string.Empty,
                     ClassId = currentClass.Id.ToString(),
                     OperationId = Guid.NewGuid().ToString(),
@@ -177,7 +176,7 @@ namespace ClassControl.UI.Controllers
 
                 var studentActionEvent = new Domain.Models.DeviceControl.StudentActionEvent()
                 {
-                    EventTypeKey = DeviceControlEventType.ScreenShareRequestState.ToString(),
+                    EventTypeKey = DeviceControlEventType.SCREEN_SHARE.ToString(),
                     EventTypeValue = ScreenShareRequestState.None.ToString(),
                     SenderId = currentUser.Id ?? string.Empty,
                     ClassId = currentClass.Id.ToString(),
@@ -195,7 +194,7 @@ namespace ClassControl.UI.Controllers
         private async void OnEndSharingRequested(object sender, EventArgs e)
         {
             // Restore the main window first so the dialog anchors to a visible window
-            ClassControl.UI.CommonUtils.WindowHelper.RestoreMainWindow();
+            ClassControl.CommonUtils.Helpers.WindowHelper.RestoreMainWindow();
             await ShowEndSharingDialogAsync();
         }
     }

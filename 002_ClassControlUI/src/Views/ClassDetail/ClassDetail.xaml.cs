@@ -1,5 +1,4 @@
 using System;
-using ClassControl.Business.Services;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.UI.View.ClassDetail;
@@ -214,7 +213,7 @@ namespace ClassControl.UI.View.Student
         {
             if (e.PropertyName == nameof(ClassDetailViewModel.ClassSection))
             {
-                if (ViewModel.CurrentClass?.Status == ClassroomStatus.Ended)
+                if (ViewModel.CurrentClass?.Status == ClassroomStatus.Finished)
                 {
                     if (_isFullScreen)
                         ExitFullScreen();

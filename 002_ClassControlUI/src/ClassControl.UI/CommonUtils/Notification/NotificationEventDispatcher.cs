@@ -2,7 +2,7 @@ using System;
 using ClassControl.Domain.Contracts.Notification;
 using ClassControl.Domain.Enums.Notification;
 using ClassControl.Domain.Models.Notification;
-using ClassControl.Provider.ServiceProvider;
+using static ClassControl.Provider.ServiceProvider;
 
 namespace ClassControl.CommonUtils.Notification
 {

@@ -34,7 +34,7 @@ public sealed partial class WebViewPage : Page
     {
         try
         {
-            var screenLockUseCase = ServiceProvider.NativeUseCaseFactory.GetUseCase(ClassControlUseCaseType.ScreenLock);
+            var screenLockUseCase = Provider.ServiceProvider.NativeUseCaseFactory.GetUseCase(ClassControlUseCaseType.ScreenLock);
             nint hWnd = WindowNative.GetWindowHandle(MainWindow.Current);
             await screenLockUseCase.Execute(new NativeUseCaseCommonInput(hWnd), true);
         }

@@ -160,7 +160,7 @@ public class SettingsPageViewModel : INotifyPropertyChanged, IDisposable
             {
                 var deviceControlData = _repository.GetDeviceControlClassData();
                 bool enabled = string.IsNullOrEmpty(deviceControlData?.classId);
-                var rooms = _repository.GetRoomsByStatus(ClassroomStatus.Run.ToString());
+                var rooms = _repository.GetRoomsByStatus(ClassroomStatus.InProgress.ToString());
                 Logger.I($"[SettingsPageViewModel] IsSignOutEnabled getter: enabled={enabled}, activeClassId={Logger.MaskId(deviceControlData?.classId ?? "null")}, totalRunningClasses={rooms?.Length ?? 0}");
                 return enabled;
             }
@@ -422,7 +422,7 @@ public class SettingsPageViewModel : INotifyPropertyChanged, IDisposable
                         Logger.E("[SettingsPageViewModel] GetSettings returned null, skipping save");
                         return;
                     }
-                    settingsToSave.Language = newLanguage.FromCultureCode();
+                    settingsToSave.Language = LanguageStatusHelper.FromCultureCode(newLanguage);
                     Logger.I($"[SettingsPageViewModel][Language] ShowLanguageSelectionDialog — Settings to save: Language={settingsToSave.Language} (from culture code '{newLanguage}')");
                     _repository.SaveSettings(settingsToSave);
 

@@ -118,7 +118,7 @@ namespace ClassControl.UI.ViewModel
         {
             get
             {
-                if (_lastKnownStatus != ClassroomStatus.Starting)
+                if (_lastKnownStatus != ClassroomStatus.InProgress)
                     return Visibility.Collapsed;
                 return Visibility.Visible;
             }

@@ -1,4 +1,3 @@
-using ClassControl.Domain.Common;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
 using ClassControl.Domain.Enums.Http;

@@ -398,7 +398,7 @@ namespace ClassControl.UI.View.ClassDetail
 
                 var deviceStudentEvent = new StudentActionEvent()
                 {
-                    EventTypeKey = DeviceControlEventType.RaiseHandStatusChanged.ToString(),
+                    EventTypeKey = DeviceControlEventType.HAND_RAISE.ToString(),
                     EventTypeValue = isRaised ? "true" : "false",
                     SenderId = currentUser.Id ?? string.Empty,
                     ClassId = classInfo.Id.ToString(),
@@ -505,7 +505,7 @@ namespace ClassControl.UI.View.ClassDetail
                         receivers.Add(classInfo.CreatedBy.ToString() ?? "");
                         var deviceStudentEvent = new StudentActionEvent()
                         {
-                            EventTypeKey = DeviceControlEventType.AskToLeaveStateChanged.ToString(),
+                            EventTypeKey = DeviceControlEventType.DISCONNECT.ToString(),
                             EventTypeValue = AskToLeaveRequestState.Made.ToString(),
                             SenderId = currentUser.Id ?? string.Empty,
                             ClassId = classInfo.Id.ToString(),
@@ -586,7 +586,7 @@ namespace ClassControl.UI.View.ClassDetail
 
                         var deviceStudentEvent = new StudentActionEvent()
                         {
-                            EventTypeKey = DeviceControlEventType.ScreenShareStateChanged.ToString(),
+                            EventTypeKey = DeviceControlEventType.SCREEN_SHARE.ToString(),
                             EventTypeValue = ScreenShareRequestState.Made.ToString(),
                             SenderId = currentUser.Id ?? string.Empty,
                             ClassId = classInfo.Id.ToString(),

@@ -6,7 +6,6 @@ using ClassControl.Domain.Models.Classroom;
 using ClassControl.UI.View.Settings;
 using ClassControl.UI.View.Student.Components;
 using ClassControl.UI.Controllers;
-using ClassControl.UI.Utility.Helper;
 using ClassControl.UI.ViewModel;
 using Microsoft.UI;
 using Microsoft.UI.Input;

@@ -4,7 +4,6 @@ using ClassControl.Domain.Models.Http.Request;
 using ClassControl.Domain.Models.Http.Response;
 using ClassControl.Provider;
 using ClassControl.UI.CommonUtils.Helpers;
-using ClassControl.UI.CommonUtils.Navigation;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
 using System;

@@ -127,7 +127,7 @@ public sealed partial class ClassCard : UserControl, IComponentConnector
         if (Room != null)
         {
             // Only show status indicator if the class is active/open
-            StatusBorder.Visibility = Room.Status == ClassroomStatus.Open
+            StatusBorder.Visibility = Room.Status == ClassroomStatus.InProgress
                 ? Visibility.Visible
                 : Visibility.Collapsed;
         }

@@ -216,34 +216,34 @@ public sealed partial class NoticeItemControl : UserControl, INotifyPropertyChan
                 {
                     if (classroom.ClassroomIcon != null)
                     {
-                        _classroomIcon = CommonUtils.Helpers.IconHelper.GetIconById(classroom.ClassroomIcon.IconId);
+                        _classroomIcon = global::ClassControl.CommonUtils.Helpers.IconHelper.GetIconById(classroom.ClassroomIcon.IconId);
                         colorIndex = classroom.ClassroomIcon.IconColorId;
-                        var (gradientFrom, _) = CommonUtils.Helpers.IconHelper.GetColorsByColorId(colorIndex);
+                        var (gradientFrom, _) = global::ClassControl.CommonUtils.Helpers.IconHelper.GetColorsByColorId(colorIndex);
                         fillBrush = gradientFrom;
                     }
                     else
                     {
-                        _classroomIcon = CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
-                        var (_, gradientTo, _) = CommonUtils.Helpers.IconHelper.GetFixedColorsForIcon(_classroomIcon);
+                        _classroomIcon = global::ClassControl.CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
+                        var (_, gradientTo, _) = global::ClassControl.CommonUtils.Helpers.IconHelper.GetFixedColorsForIcon(_classroomIcon);
                         fillBrush = gradientTo;
-                        colorIndex = CommonUtils.Helpers.IconHelper.GetColorIndexForIcon(_classroomIcon) + 1;
+                        colorIndex = global::ClassControl.CommonUtils.Helpers.IconHelper.GetColorIndexForIcon(_classroomIcon) + 1;
                     }
 
                     OnPropertyChanged(nameof(ClassroomIcon));
                 }
                 else
                 {
-                    _classroomIcon = CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
-                    var (_, gradientTo, _) = CommonUtils.Helpers.IconHelper.GetFixedColorsForIcon(_classroomIcon);
+                    _classroomIcon = global::ClassControl.CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
+                    var (_, gradientTo, _) = global::ClassControl.CommonUtils.Helpers.IconHelper.GetFixedColorsForIcon(_classroomIcon);
                     fillBrush = gradientTo;
-                    colorIndex = CommonUtils.Helpers.IconHelper.GetColorIndexForIcon(_classroomIcon) + 1;
+                    colorIndex = global::ClassControl.CommonUtils.Helpers.IconHelper.GetColorIndexForIcon(_classroomIcon) + 1;
                     OnPropertyChanged(nameof(ClassroomIcon));
                 }
 
                 NoticeIcon.Data = (Microsoft.UI.Xaml.Media.Geometry)Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(Microsoft.UI.Xaml.Media.Geometry), _classroomIcon);
                 NoticeIcon.Fill = fillBrush;
 
-                var bgBrush = CommonUtils.Helpers.IconHelper.GetNoticeIconBgGradient(colorIndex);
+                var bgBrush = global::ClassControl.CommonUtils.Helpers.IconHelper.GetNoticeIconBgGradient(colorIndex);
                 if (bgBrush != null)
                 {
                     NoticeIconBgCircle.Background = bgBrush;
@@ -251,7 +251,7 @@ public sealed partial class NoticeItemControl : UserControl, INotifyPropertyChan
             }
             catch (Exception)
             {
-                _classroomIcon = CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
+                _classroomIcon = global::ClassControl.CommonUtils.Helpers.IconHelper.GetClassIcon(NoticeData.ClassroomId.ToString());
                 NoticeIcon.Data = (Microsoft.UI.Xaml.Media.Geometry)Microsoft.UI.Xaml.Markup.XamlBindingHelper.ConvertValue(typeof(Microsoft.UI.Xaml.Media.Geometry), _classroomIcon);
             }
         }
@@ -294,11 +294,11 @@ public sealed partial class NoticeItemControl : UserControl, INotifyPropertyChan
             await Controllers.TipTapToRichTextParser.RenderTipTapContentAsync(
                 ContentStackPanel,
                 NoticeData.Content,
-                linkForeground: linkBrush,
+                linkBrush: linkBrush,
                 fontSize: Convert.ToDouble(12),
                 fontWeight: null,
-                textForeground: textBrush,
-                textMargin: new Thickness(0, 0, 0, 0),
+                foregroundBrush: textBrush,
+                padding: new Thickness(0, 0, 0, 0),
                 _renderCts.Token);
         }
         catch (OperationCanceledException)

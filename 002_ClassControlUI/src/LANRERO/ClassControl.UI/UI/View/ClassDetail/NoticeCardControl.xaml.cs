@@ -1,5 +1,4 @@
 using ClassControl.Common;
-using ClassControl.Domain.MainWindow.Controller.ClassroomApplications;
 using ClassControl.UI.Controllers;
 using Microsoft.UI.Dispatching;
 using Microsoft.UI.Xaml;
@@ -159,7 +158,7 @@ public sealed partial class NoticeCardControl : UserControl
                 14,
                 Microsoft.UI.Text.FontWeights.Medium,
                 textBrush,
-                ct: _renderCts.Token);
+                cancellationToken: _renderCts.Token);
         }
         catch (OperationCanceledException)
         {

@@ -1,0 +1,107 @@
+using System;
+using System.ComponentModel;
+using System.Runtime.CompilerServices;
+using ClassControl.Common;
+using ClassControl.Domain.Contracts.Repository;
+using ClassControl.Domain.Enums;
+using ClassControl.Interaction.Constants;
+using ClassControl.Provider;
+using Microsoft.UI.Xaml.Controls;
+using Samsung.OneUI.WinUI.Controls;
+using Windows.ApplicationModel;
+
+namespace ClassControl.UI.ViewModel;
+
+/// <summary>
+/// 정보(About) 페이지 ViewModel: 버전, 약관/오픈소스 라이선스/개인정보 처리방침 이동, 서버 환경 선택
+/// </summary>
+public class AboutViewModel : INotifyPropertyChanged, IDisposable
+{
+    private readonly IRepository _repository;
+    private readonly NavigationViewModel _navigationViewModel;
+    private bool _disposed;
+
+    public event PropertyChangedEventHandler? PropertyChanged;
+
+    public string TermsAndConditionsButtonText { get; } = "Terms and conditions";
+    public string PrivacyPolicyButtonText { get; } = "Privacy policy";
+    public string OneUIVersion { get; } = $"OneUI {typeof(OneUIDialog).Assembly.GetName().Version}";
+    public string Version { get; } = $"Version {GetAppVersion()}";
+
+    public AboutViewModel(string key)
+    {
+        _repository = ServiceProvider.Repository;
+        _navigationViewModel = new NavigationViewModel(key);
+    }
+
+    public void OpenTermsAndConditions() => _navigationViewModel.NavigateTo(NavigationState.TermsAndConditions);
+
+    public void OpenOpenSourceLicense() => _navigationViewModel.NavigateTo(NavigationState.OpenSourceLicense);
+
+    public void OpenPrivacyPolicy()
+    {
+        // The first commit names no privacy-policy document or address.
+        Logger.W("[AboutViewModel] No privacy policy address is configured");
+    }
+
+    /// <summary>
+    /// 서버 환경(Prod/Dev)을 고르는 다이얼로그 (테스트/디버그용)
+    /// </summary>
+    public async void ShowEnvironmentPasswordDialog(Page page)
+    {
+        try
+        {
+            var currentEnv = _repository.GetEnvironment();
+            var dialog = new OneUIDialog
+            {
+                XamlRoot = page.XamlRoot,
+                Title = "Select Environment",
+                Content = $"Current environment: {currentEnv}\n\nSelect the environment to use:",
+                Action1ButtonText = "Prod",
+                Action2ButtonText = "Dev",
+                IsLightDismissEnabled = true
+            };
+
+            var result = await dialog.ShowAsync();
+            string? environment = result == OneUIContentDialogResult.Action1 ? "Prod"
+                : result == OneUIContentDialogResult.Action2 ? "Dev" : null;
+            if (environment != null)
+            {
+                _repository.SetEnvironment(environment);
+                ServerConstants.SetEnvironment(environment);
+                Logger.I($"[AboutViewModel] Environment set to {environment}");
+            }
+        }
+        catch (Exception ex)
+        {
+            Logger.E($"[AboutViewModel] Environment dialog failed: {ex.Message}");
+        }
+    }
+
+    private static string GetAppVersion()
+    {
+        try
+        {
+            var v = Package.Current.Id.Version;
+            return $"{v.Major}.{v.Minor}.{v.Build}";
+        }
+        catch (Exception)
+        {
+            // 패키지 없이 실행될 때
+            return typeof(AboutViewModel).Assembly.GetName().Version?.ToString(3) ?? string.Empty;
+        }
+    }
+
+    protected virtual void OnPropertyChanged([CallerMemberName] string? name = null)
+    {
+        PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(name));
+    }
+
+    public void Dispose()
+    {
+        if (_disposed) return;
+        _disposed = true;
+        _navigationViewModel.Dispose();
+        PropertyChanged = null;
+    }
+}
