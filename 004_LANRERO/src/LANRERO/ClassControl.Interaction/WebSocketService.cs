@@ -1,7 +1,6 @@
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Repository;
-using ClassControl.Domain.Exceptions;
 using ClassControl.Interaction.Constants;
 using ClassControl.Interaction.Http.Tasks;
 using System.Net;
@@ -76,7 +75,7 @@ namespace ClassControl.Interaction
                 return new WebSocketConnectResponse(
                     isConnected: true,
                     statusCode: null,
-                    isAccessTokenExpired: false
+                    isErrorHandled: false
                 );
             }
             catch (Exception ex)
@@ -102,7 +101,7 @@ namespace ClassControl.Interaction
                 return new WebSocketConnectResponse(
                     isConnected: false, 
                     statusCode: statusCode,
-                    isAccessTokenExpired: false
+                    isErrorHandled: false
                 );
             }
         }

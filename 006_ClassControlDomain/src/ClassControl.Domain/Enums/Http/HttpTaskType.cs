@@ -18,5 +18,25 @@ public enum HttpTaskType
     GET_ROOM_ORDER,
     PUSH_DEVICE_INFO,
     REGISTER_DEVICE,
-    DEREGISTER_DEVICE
+    DEREGISTER_DEVICE,
+
+    // Spellings the callers use for the members above
+    Auth = Login,
+    GetAuthUrl = GET_AUTH_URL,
+    Logout = LOGOUT,
+    RegisterDevice = REGISTER_DEVICE,
+    DeregisterDevice = DEREGISTER_DEVICE,
+    PublishDeviceInfo = PUSH_DEVICE_INFO,
+    JoinClass = JOIN_CLASS,
+    Livekit = liveKit_Task,
+    Room = GET_ROOMS,
+    GetClassRoomListTask = GET_ROOMS,
+    GetJoinedClassroomIds = GET_ROOMS,
+    GetRoomById = GET_ROOM_BY_ID,
+    GetRoomOrder = GET_ROOM_ORDER,
+    SaveRoomOrder = SAVE_ROOM_ORDER,
+    GetGroupsByClassroomId = GET_GROUPS_BY_CLASSROOM_ID,
+    Notices = NOTICE,
+    StudentNotice = STUDENT_NOTICES,
+    StudentNotices = STUDENT_NOTICES
 }

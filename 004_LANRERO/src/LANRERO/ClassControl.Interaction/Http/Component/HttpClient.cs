@@ -113,7 +113,7 @@ namespace ClassControl.Interaction.Http.Component
             // Add content if body is provided
             if (!string.IsNullOrEmpty(request.Body))
             {
-                if (request.ContentType == HttpContentType.UrlEncoded.ToStringValue())
+                if (request.ContentType == HttpContentType.FormUrlEncoded.ToStringValue())
                 {
                     var formParams = System.Web.HttpUtility.ParseQueryString(request.Body);
                     var list = new List<KeyValuePair<string, string>>();
