@@ -6,7 +6,4 @@ using ClassControl.Stubs;
 var port = args.Length > 0 && int.TryParse(args[0], out var p) ? p : 5080;
 await using var server = await ClassroomServer.StartAsync(port);
 Console.WriteLine($"ClassroomServer stand-in on {server.BaseUrl}; point the app at it with CLASSCONTROL_SERVER_URL={server.BaseUrl}. Ctrl+C stops it.");
-
-var stopped = new TaskCompletionSource();
-Console.CancelKeyPress += (_, e) => { e.Cancel = true; stopped.TrySetResult(); };
-await stopped.Task;
+await server.WaitForShutdownAsync();
