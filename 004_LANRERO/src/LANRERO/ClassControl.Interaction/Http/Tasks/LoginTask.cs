@@ -40,6 +40,7 @@ public class LoginTask(IRepository repository) : HttpTask(repository)
                 var userInfo = JsonSerializer.Deserialize<UserInfo>(response.Data);
                 if (userInfo?.AccessToken != null)
                 {
+                    _repository.ReinitializeDatabaseForUser(userInfo); // the user's databases first: SetUserInfo keeps the user there
                     _repository.SetUserInfo(userInfo);
                     Logger.I($"[LoginTask] signed in user {Logger.MaskId(userInfo.User?.Id)}");
                 }
