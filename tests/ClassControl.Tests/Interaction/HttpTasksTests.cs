@@ -1,21 +1,28 @@
 using System.Net;
+using ClassControl.Domain.Contracts.Http;
+using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
 using ClassControl.Domain.Enums.Http;
 using ClassControl.Domain.Models;
-using ClassControl.Domain.Models.Classroom;
 using ClassControl.Domain.Models.Http.Request;
 using ClassControl.Interaction.Http.Tasks;
+using ClassControl.Tests.External;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace ClassControl.Tests.Interaction;
 
-[Collection("ClassroomServer")]
-public class HttpTasksTests(InteractionFixture server)
+[Collection(DataFolderCollection.Name)]
+public class HttpTasksTests(InteractionFixture server) : IClassFixture<InteractionFixture>, IDisposable
 {
+    private readonly TempDataFolder _data = new();
+
+    public void Dispose() => _data.Dispose();
+
     [Fact]
     public void Factory_ServesEveryTaskType()
     {
-        var (tasks, _) = server.NewApp();
+        var tasks = InteractionFixture.NewApp().GetRequiredService<IHttpTaskFactory>();
         foreach (var type in Enum.GetValues<HttpTaskType>())
         {
             Assert.NotNull(tasks.GetHttpTask(type));
@@ -23,105 +30,105 @@ public class HttpTasksTests(InteractionFixture server)
     }
 
     [Fact]
-    public async Task SignIn_CodeFromTheAuthUrlGivesTokens_AUsedCodeIsRefused()
+    public async Task SignIn_ARefusedCodeStoresNothing_TheAuthUrlsCodeGivesTokensKeptAfterRestart()
     {
-        var (tasks, repo) = server.NewApp();
-        var (code, state) = await server.AuthorizeAsync(tasks, "kim@school.test");
+        var app = InteractionFixture.NewApp();
+        var (tasks, repo) = (app.GetRequiredService<IHttpTaskFactory>(), app.GetRequiredService<IRepository>());
+        var (code, state) = await server.AuthorizeAsync(app, "kim@school.test");
 
-        var login = await tasks.GetHttpTask(HttpTaskType.Auth).Execute(InteractionFixture.Grant(code, state));
+        var refused = await tasks.GetHttpTask(HttpTaskType.Login).Execute(InteractionFixture.Grant("not-issued", state));
+        Assert.Equal(HttpStatusCode.BadRequest, refused.StatusCode);
+        Assert.False(refused.IsSuccess);
+        Assert.Equal("INVALID_GRANT", refused.ErrorResponse!.ErrorCode);
+        Assert.Null(repo.GetUserInfo());
 
-        Assert.True(login.IsSuccess);
-        Assert.NotNull(repo.User!.AccessToken);
-        Assert.NotNull(repo.User.RefreshToken);
-        Assert.Equal("kim@school.test", repo.User.User!.Email);
+        Assert.True((await tasks.GetHttpTask(HttpTaskType.Auth).Execute(InteractionFixture.Grant(code, state))).IsSuccess);
+        var user = repo.GetUserInfo();
+        Assert.NotNull(user.AccessToken);
+        Assert.NotNull(user.RefreshToken);
+        Assert.Equal("kim@school.test", user.User!.Email);
 
-        var (other, otherRepo) = server.NewApp();
-        var again = await other.GetHttpTask(HttpTaskType.Login).Execute(InteractionFixture.Grant(code, state));
-
-        Assert.Equal(HttpStatusCode.BadRequest, again.StatusCode);
-        Assert.False(again.IsSuccess);
-        Assert.Equal("INVALID_GRANT", again.ErrorResponse!.ErrorCode);
-        Assert.Null(otherRepo.Last("SetUserInfo"));
+        var restarted = InteractionFixture.NewApp().GetRequiredService<IRepository>().GetUserInfo();
+        Assert.Equal((user.User.Id, user.AccessToken), (restarted.User!.Id, restarted.AccessToken));
     }
 
     [Fact]
     public async Task ExpiredAccessToken_IsRefreshed_ARevokedRefreshTokenSignsOut()
     {
-        var (tasks, repo) = await server.SignInAsync("lee@school.test");
-        var oldToken = repo.User!.AccessToken;
+        var (tasks, repo, _) = await server.SignInAsync("lee@school.test");
+        var oldToken = repo.GetUserInfo().AccessToken;
         await server.TeacherAsync("/tokens/expire");
         Assert.Equal(HttpStatusCode.Unauthorized, (await tasks.GetHttpTask(HttpTaskType.Room).Execute()).StatusCode);
 
-        var refresh = new RefreshTokenTask(repo.AsRepository);
+        var refresh = new RefreshTokenTask(repo);
         Assert.True((await refresh.Execute()).IsSuccess);
-        Assert.NotEqual(oldToken, repo.User.AccessToken);
+        Assert.NotEqual(oldToken, repo.GetUserInfo().AccessToken);
         Assert.True((await tasks.GetHttpTask(HttpTaskType.Room).Execute()).IsSuccess);
 
         Assert.True((await tasks.GetHttpTask(HttpTaskType.Logout).Execute()).IsSuccess);
         Assert.Equal(HttpStatusCode.Unauthorized, (await tasks.GetHttpTask(HttpTaskType.Room).Execute()).StatusCode);
+        repo.NavigateTo(NavigationState.StudentHome);
         var refused = await refresh.Execute();
         Assert.True(refresh.HandleRefreshErrorCase(refused));
-        Assert.Null(repo.User);
-        Assert.Equal(NavigationState.Login, repo.Last("ClearHistoryAndNavigateTo")![0]);
+        Assert.Null(repo.GetUserInfo());
+        Assert.Equal(NavigationState.Login, repo.GetCurrentState());
         Assert.False(refresh.HandleRefreshErrorCase(new(HttpStatusCode.InternalServerError, null, "down")));
     }
 
     [Fact]
-    public async Task Rooms_JoinListGetOrderNoticesGroups()
+    public async Task Rooms_JoinGetListOrderNoticesGroups()
     {
-        var (tasks, repo) = await server.SignInAsync("park@school.test");
+        var (tasks, repo, _) = await server.SignInAsync("park@school.test");
         var math = await server.TeacherAsync("/classrooms", new { name = "Math" });
         var art = await server.TeacherAsync("/classrooms", new { name = "Art" });
         var mathId = (string)math["id"]!;
 
         var join = await tasks.GetHttpTask(HttpTaskType.JoinClass).Execute(new JoinClassTaskRequest { code = (string)math["participationCode"]! });
         Assert.True(join.IsSuccess);
-        var liveKit = (JoinClassResponse)repo.Last("SetLivekitTokenData")![0]!;
+        var liveKit = repo.GetLivekitTokenData();
         Assert.Equal(mathId, liveKit.ClassroomId);
         Assert.NotNull(liveKit.Token);
 
         var wrongCode = await tasks.GetHttpTask(HttpTaskType.JoinClass).Execute(new JoinClassTaskRequest { code = "000000" });
         Assert.Equal(HttpStatusCode.NotFound, wrongCode.StatusCode);
 
-        Assert.True((await tasks.GetHttpTask(HttpTaskType.GetClassRoomListTask).Execute()).IsSuccess);
-        var rooms = (Classroom[])repo.Last("SetAllRooms")![0]!;
-        Assert.Equal("Math", Assert.Single(rooms).Name);
-
         Assert.True((await tasks.GetHttpTask(HttpTaskType.GetRoomById).Execute(new GetRoomByIdTaskRequest { ClassroomId = mathId })).IsSuccess);
-        Assert.Equal(mathId, repo.Last("SetRoomById")![0]);
+        Assert.Equal("Math", repo.GetRoomById(mathId)!.Name);
         var notJoined = await tasks.GetHttpTask(HttpTaskType.GetRoomById).Execute(new GetRoomByIdTaskRequest { ClassroomId = (string)art["id"]! });
         Assert.Equal(HttpStatusCode.Forbidden, notJoined.StatusCode);
+
+        Assert.True((await tasks.GetHttpTask(HttpTaskType.GetClassRoomListTask).Execute()).IsSuccess);
+        Assert.Equal(Guid.Parse(mathId), Assert.Single(repo.GetAllRooms()).Id);
 
         var order = new Dictionary<string, int> { [mathId] = 1 };
         Assert.True((await tasks.GetHttpTask(HttpTaskType.SaveRoomOrder).Execute(new SaveRoomOrderRequest { OrderPreferenceMap = order })).IsSuccess);
         Assert.True((await tasks.GetHttpTask(HttpTaskType.GetRoomOrder).Execute()).IsSuccess);
-        Assert.Equal(order, repo.Last("SaveRoomOrderPersisted")![0]);
+        Assert.Equal(order, repo.GetRoomOrderPersisted());
 
-        repo.ClassData.classId = mathId;
+        repo.SetDeviceControlClassData(new DeviceControlClassData { classId = mathId });
         Assert.True((await tasks.GetHttpTask(HttpTaskType.Livekit).Execute()).IsSuccess);
-        Assert.NotEqual(liveKit.Token, ((JoinClassResponse)repo.Last("SetLivekitTokenData")![0]!).Token);
+        Assert.NotEqual(liveKit.Token, repo.GetLivekitTokenData().Token);
 
         await server.TeacherAsync($"/classrooms/{mathId}/notices", new { title = "Quiz", content = "Friday" });
-        Assert.True((await tasks.GetHttpTask(HttpTaskType.StudentNotices).Execute()).IsSuccess);
-        var notices = Assert.Single((ClassroomNotices[])repo.Last("SetAllNotices")![0]!);
-        Assert.Equal("Quiz", Assert.Single(notices.Notices).Title);
         Assert.True((await tasks.GetHttpTask(HttpTaskType.Notices).Execute(mathId)).IsSuccess);
-        Assert.Equal("Friday", Assert.Single((Notice[])repo.Last("SetNoticesForRoom")![1]!).Content);
+        Assert.Equal("Friday", Assert.Single(repo.GetNoticesForRoom(mathId)!).Content);
+        Assert.True((await tasks.GetHttpTask(HttpTaskType.StudentNotices).Execute()).IsSuccess);
+        Assert.Equal("Quiz", Assert.Single(Assert.Single(repo.GetAllNotices()).Notices).Title);
 
-        var userId = repo.User!.User!.Id;
+        var userId = repo.GetCurrentUser()!.Id;
         await server.TeacherAsync($"/classrooms/{mathId}/groups", new { name = "Team A", studentIds = new[] { userId } });
         Assert.True((await tasks.GetHttpTask(HttpTaskType.GetGroupsByClassroomId).Execute(new GetGroupsByClassroomIdTaskRequest { ClassroomId = mathId })).IsSuccess);
-        var group = Assert.Single((Group[])repo.Last("SetGroupsForClassroom")![1]!);
+        var group = Assert.Single(repo.GetGroupsForClassroom(mathId));
         Assert.Equal(Guid.Parse(userId!), Assert.Single(group.Students).StudentId);
 
         Assert.True((await tasks.GetHttpTask(HttpTaskType.GET_USER_BY_ID).Execute(new GetUserByIdTaskRequest { UserId = userId! })).IsSuccess);
-        Assert.Equal("STUDENT", ((UserDetailResponse)repo.Last("SetUserDetailById")![1]!).UserRole);
+        Assert.Equal("STUDENT", repo.GetUserDetailById(userId!)!.UserRole);
     }
 
     [Fact]
     public async Task Device_RegisterPublishDeregister()
     {
-        var (tasks, _) = await server.SignInAsync("choi@school.test");
+        var (tasks, _, _) = await server.SignInAsync("choi@school.test");
         var deviceId = Guid.NewGuid().ToString();
 
         var register = new RegisterDeviceRequest { DeviceId = deviceId, DeviceType = "WINDOWS", DeviceInfo = "", ChannelUri = "https://wns.test/channel/1" };

@@ -1,25 +1,24 @@
 using System.Net.Http.Json;
-using System.Reflection;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Web;
+using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Http;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums.Http;
-using ClassControl.Domain.Models;
 using ClassControl.Domain.Models.Http.Request;
-using ClassControl.Interaction.HttpTasks;
+using ClassControl.Interaction;
 using ClassControl.Stubs;
+using Database;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace ClassControl.Tests.Interaction;
 
-[CollectionDefinition("ClassroomServer")]
-public class ClassroomServerCollection : ICollectionFixture<InteractionFixture>;
-
 /// <summary>
 /// Starts the ClassroomServer stand-in on loopback and points ServerConstants at it
-/// (CLASSCONTROL_SERVER_URL); signs students in through the real tasks.
+/// (CLASSCONTROL_SERVER_URL); builds the program's services and signs students in through them.
+/// Its users set the process-wide settings, so they run in the data-folder collection, one at a time.
 /// </summary>
 public sealed class InteractionFixture : IAsyncLifetime
 {
@@ -38,17 +37,20 @@ public sealed class InteractionFixture : IAsyncLifetime
         await Server.DisposeAsync();
     }
 
-    /// <summary>The task factory as AddInteractionServices builds it, over a fresh repository double.</summary>
-    public (IHttpTaskFactory Tasks, RepositoryDouble Repo) NewApp()
-    {
-        var repo = DispatchProxy.Create<IRepository, RepositoryDouble>();
-        return (new HttpTaskFactory(repo), (RepositoryDouble)(object)repo);
-    }
+    /// <summary>
+    /// The services as App.InitializeDatabaseAndInteractionServices registers them, over the data folder the
+    /// test set (CLASSCONTROL_DATA_DIR); a second call over the same folder is a restart of the program.
+    /// </summary>
+    public static IServiceProvider NewApp() => new ServiceCollection()
+        .AddDatabaseRepository()
+        .AddInteractionServices()
+        .AddSingleton<INetworkControlService, NetworkUp>()
+        .BuildServiceProvider();
 
     /// <summary>What the login page does: fetch the auth URL, open it, take code and state from the redirect.</summary>
-    public async Task<(string Code, string State)> AuthorizeAsync(IHttpTaskFactory tasks, string student)
+    public async Task<(string Code, string State)> AuthorizeAsync(IServiceProvider app, string student)
     {
-        var response = await tasks.GetHttpTask(HttpTaskType.GetAuthUrl).Execute();
+        var response = await app.GetRequiredService<IHttpTaskFactory>().GetHttpTask(HttpTaskType.GetAuthUrl).Execute();
         var url = JsonSerializer.Deserialize<AuthUrlResponse>(response.Data!)!.AuthorizationUrl;
         var redirect = await _browser.GetAsync($"{url}&login_hint={student}");
         var query = HttpUtility.ParseQueryString(redirect.Headers.Location!.Query);
@@ -58,12 +60,13 @@ public sealed class InteractionFixture : IAsyncLifetime
     public static object Grant(string code, string state) =>
         new { grant_type = "sa_auth_code", sa_auth_code = code, sa_auth_state = state, device_type = "windows" };
 
-    public async Task<(IHttpTaskFactory Tasks, RepositoryDouble Repo)> SignInAsync(string student)
+    public async Task<(IHttpTaskFactory Tasks, IRepository Repo, IServiceProvider App)> SignInAsync(string student)
     {
         var app = NewApp();
-        var (code, state) = await AuthorizeAsync(app.Tasks, student);
-        Assert.True((await app.Tasks.GetHttpTask(HttpTaskType.Auth).Execute(Grant(code, state))).IsSuccess);
-        return app;
+        var tasks = app.GetRequiredService<IHttpTaskFactory>();
+        var (code, state) = await AuthorizeAsync(app, student);
+        Assert.True((await tasks.GetHttpTask(HttpTaskType.Auth).Execute(Grant(code, state))).IsSuccess);
+        return (tasks, app.GetRequiredService<IRepository>(), app);
     }
 
     /// <summary>A call of the teacher's side of the stand-in.</summary>
@@ -78,41 +81,31 @@ public sealed class InteractionFixture : IAsyncLifetime
     }
 }
 
-/// <summary>
-/// IRepository test double used until the External part's Repository is in the solution: records every
-/// call and keeps the signed-in user so that tokens flow as in the Repository.
-/// </summary>
-public class RepositoryDouble : DispatchProxy
+/// <summary>A fresh data folder (CLASSCONTROL_DATA_DIR) for one test.</summary>
+public sealed class TempDataFolder : IDisposable
 {
-    private readonly List<(string Name, object?[] Args)> _calls = new();
-    public UserInfo? User;
-    public DeviceControlClassData ClassData = new();
-    public IRepository AsRepository => (IRepository)(object)this;
+    private readonly string _path = Directory.CreateTempSubdirectory("classcontrol-it-").FullName;
 
-    /// <summary>The arguments of the last call of the named member, or null if it was not called.</summary>
-    public object?[]? Last(string name)
-    {
-        lock (_calls) return _calls.LastOrDefault(c => c.Name == name).Args;
-    }
+    public TempDataFolder() => Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", _path);
 
-    protected override object? Invoke(MethodInfo? method, object?[]? args)
+    public void Dispose()
     {
-        args ??= [];
-        lock (_calls) _calls.Add((method!.Name, args));
-        switch (method.Name)
-        {
-            case "SetUserInfo": User = (UserInfo?)args[0]; break;
-            case "ClearUserInfo": User = null; break;
-            case "UpdateUserToken":
-                var tokens = (RefreshTokenResponse)args[1]!;
-                User!.AccessToken = tokens.AccessToken;
-                User.RefreshToken = tokens.RefreshToken;
-                break;
-            case "GetUserInfo": return User;
-            case "GetAuthToken": return User?.AccessToken;
-            case "GetCurrentUser": return User?.User;
-            case "GetDeviceControlClassData": return ClassData;
-        }
-        return method.ReturnType.IsValueType && method.ReturnType != typeof(void) ? Activator.CreateInstance(method.ReturnType) : null;
+        Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", null);
+        try { Directory.Delete(_path, true); } catch (IOException) { /* the stores keep their files open on Windows */ }
     }
+}
+
+/// <summary>
+/// INetworkControlService test double for the one service AddInteractionServices needs from Business
+/// (WebSocketService takes it); Business's NetworkControlService is not in the solution yet. The network stays up.
+/// </summary>
+public sealed class NetworkUp : INetworkControlService
+{
+    public bool IsConnected => true;
+    public string ConnectionType => "Ethernet";
+    public event EventHandler ConnectionStatusChanged { add { } remove { } }
+    public void RefreshConnectionStatus() { }
+    public void StartMonitoring() { }
+    public void StopMonitoring() { }
+    public string getNetworkConnectionTypeEvent() => "";
 }

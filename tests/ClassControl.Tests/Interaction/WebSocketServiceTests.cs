@@ -1,26 +1,33 @@
-using ClassControl.Interaction;
+using ClassControl.Domain.Contracts.Control;
+using ClassControl.Tests.External;
+using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
 namespace ClassControl.Tests.Interaction;
 
-[Collection("ClassroomServer")]
-public class WebSocketServiceTests(InteractionFixture server)
+[Collection(DataFolderCollection.Name)]
+public class WebSocketServiceTests(InteractionFixture server) : IClassFixture<InteractionFixture>, IDisposable
 {
+    private readonly TempDataFolder _data = new();
+
+    public void Dispose() => _data.Dispose();
+
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
 
     [Fact]
     public async Task Socket_ReceivesTeacherEvents_SendsBack_ReconnectsAfterADrop()
     {
-        var (_, repo) = await server.SignInAsync("yoon@school.test");
-        var socket = new WebSocketService(repo.AsRepository, null);
+        var (_, repo, app) = await server.SignInAsync("yoon@school.test");
+        var socket = app.GetRequiredService<IWebSocketService>();
+        var userId = repo.GetCurrentUser()!.Id;
         Assert.True((await socket.ConnectAsync()).IsConnected);
 
-        await server.TeacherAsync($"/events?userId={repo.User!.User!.Id}", """{"type":"LOCK_SCREEN"}""");
+        await server.TeacherAsync($"/events?userId={userId}", """{"type":"LOCK_SCREEN"}""");
         Assert.Equal("""{"type":"LOCK_SCREEN"}""", await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
 
         Assert.True(await socket.SendMessageAsync("""{"type":"HAND_RAISE"}"""));
         await Until(async () => (await server.TeacherAsync("/events/received", method: HttpMethod.Get)).AsArray()
-            .Any(m => (string?)m!["message"] == """{"type":"HAND_RAISE"}""" && (string?)m["userId"] == repo.User.User.Id));
+            .Any(m => (string?)m!["message"] == """{"type":"HAND_RAISE"}""" && (string?)m["userId"] == userId));
 
         var closed = new TaskCompletionSource();
         socket.OnConnectionClosed += (_, _) => closed.TrySetResult();
@@ -28,7 +35,7 @@ public class WebSocketServiceTests(InteractionFixture server)
         await closed.Task.WaitAsync(Wait);
         await Until(() => Task.FromResult(socket.IsConnected));
 
-        await server.TeacherAsync($"/events?userId={repo.User.User.Id}", "after reconnect");
+        await server.TeacherAsync($"/events?userId={userId}", "after reconnect");
         Assert.Equal("after reconnect", await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
         await socket.DisconnectAsync();
     }
@@ -36,13 +43,13 @@ public class WebSocketServiceTests(InteractionFixture server)
     [Fact]
     public async Task Connect_WithExpiredToken_RefreshesAndConnects()
     {
-        var (_, repo) = await server.SignInAsync("han@school.test");
-        var oldToken = repo.User!.AccessToken;
+        var (_, repo, app) = await server.SignInAsync("han@school.test");
+        var oldToken = repo.GetUserInfo().AccessToken;
         await server.TeacherAsync("/tokens/expire");
-        var socket = new WebSocketService(repo.AsRepository, null);
+        var socket = app.GetRequiredService<IWebSocketService>();
 
         Assert.True((await socket.ConnectAsync()).IsConnected);
-        Assert.NotEqual(oldToken, repo.User.AccessToken);
+        Assert.NotEqual(oldToken, repo.GetUserInfo().AccessToken);
         await socket.DisconnectAsync();
     }
 
