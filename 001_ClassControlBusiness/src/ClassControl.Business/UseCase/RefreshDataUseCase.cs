@@ -169,7 +169,7 @@ public class RefreshDataUseCase : IRefreshDataUseCase
                 // Get classroom data to check if still active
                 var classroom = _repository.GetRoomById(deviceClassData.classId);
 
-                if (classroom is null || classroom.Status != ClassroomStatus.Started)
+                if (classroom is null || classroom.Status != ClassroomStatus.InProgress)
                 {
                     Logger.I($"[RefreshDataUseCase] Class {Logger.MaskId(deviceClassData.classId)} is not active");
                 }

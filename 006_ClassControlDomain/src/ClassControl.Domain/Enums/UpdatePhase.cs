@@ -3,5 +3,12 @@ namespace ClassControl.Domain.Enums;
 public enum UpdatePhase
 {
     Staging,
-    Installing
+    Installing,
+
+    // Names the callers use for the phases above
+    Download = Staging,
+    Install = Installing,
+
+    // Phases with no counterpart above
+    WindowsUpdate
 }

@@ -65,7 +65,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             {
                 DeviceControlPayload deviceControl = new DeviceControlPayload
                 {
-                    EventTypeKeyString = DeviceControlEventType.CLASS_CONTROL.ToString(),
+                    EventTypeKeyString = DeviceControlEventType.CLASS.ToString(),
                     ClassId = deviceControlClassData.classId,
                 };
                  await _eventUseCaseFactory.GetUseCase(EventUseCaseType.KILL_RUNNING_PROCESS).Execute(deviceControl, false);

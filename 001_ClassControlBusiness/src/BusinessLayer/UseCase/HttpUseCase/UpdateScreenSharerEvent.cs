@@ -1,5 +1,4 @@
 using ClassControl.Business.UseCase.EventUseCase;
-using ClassControl.Business.UseCase.NativeApp;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Dispatcher;

@@ -2,15 +2,12 @@ using ClassControl.Business.UseCase.EventUseCase;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Http;
 using ClassControl.Domain.Contracts.Repository;
-using ClassControl.Domain.Contracts.SignalR;
 using ClassControl.Domain.Enums;
 using ClassControl.Domain.Models;
 using ClassControl.Domain.Models.ClassControl;
 using ClassControl.Domain.Models.Classroom;
 using ClassControl.Domain.Models.DeviceControl;
 using ClassControl.Domain.Models.Http.Response;
-using ClassControl.Domain.Models.SignalR;
-using ClassControl.Domain.Models.SignalR.Report;
 using System.Net;
 
 

@@ -7,7 +7,6 @@ using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Models.ClassControl;
-using ClassControl.Domain.Models.Socket.In.ClassControl;
 using System;
 using System.Threading.Tasks;
 

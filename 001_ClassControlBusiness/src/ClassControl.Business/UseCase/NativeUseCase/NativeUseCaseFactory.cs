@@ -5,7 +5,6 @@ using ClassControl.Domain.Contracts.NativeTask;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Models.ClassControl;
-using ClassControl.Domain.Models.NativeTask.ScreenRelease;
 using System;
 
 

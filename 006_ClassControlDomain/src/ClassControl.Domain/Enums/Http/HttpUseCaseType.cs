@@ -11,5 +11,19 @@ public enum HttpUseCaseType
     JOIN_CLASS,
     JOIN_CLASS_FROM_DIALOG,
     PUBLISH_DEVICE_INFO,
-    REGISTER_DEVICE
+    REGISTER_DEVICE,
+
+    // Names the use-case factory and the callers use for the members above
+    Login = LOGIN,
+    Rooms = GET_ROOMS,
+    Livekit = LIVEKIT_TOKEN,
+    Notices = NOTICE,
+    GetNotices = NOTICE,
+    GetClassNotices = NOTICE,
+    StudentNotice = STUDENT_NOTICES,
+    Logout = LOGOUT,
+    JoinClass = JOIN_CLASS,
+    JoinClassFromDialog = JOIN_CLASS_FROM_DIALOG,
+    PublishDeviceInfo = PUBLISH_DEVICE_INFO,
+    RegisterDevice = REGISTER_DEVICE
 }

@@ -4,5 +4,10 @@ public enum NotificationActionType
 {
     Clicked,
     Action,
-    Dismiss
+    Dismiss,
+
+    // Names the notification handlers use for the actions above
+    Default = Clicked,
+    PrimaryButtonClick = Action,
+    Cancel = Dismiss
 }

@@ -46,7 +46,7 @@ public class HandleMuteEvent : BaseEvent<DeviceControlPayload, CommonEventOutput
                 {
                     // Student should be muted - mute all apps and start enforcement
                     _audioControlService.MuteAllAudio();
-                    _audioControlService.StartAudioMonitoring(enforcementEnabled: true);
+                    _audioControlService.StartAudioMonitoring(teacherControlled: true);
                     
                     Logger.I("[HandleMuteEvent] Audio muted successfully for student with enforcement enabled");
 

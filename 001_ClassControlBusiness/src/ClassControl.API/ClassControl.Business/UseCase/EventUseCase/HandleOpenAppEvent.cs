@@ -52,7 +52,7 @@ public class HandleOpenAppEvent : BaseEvent<AppInfo, CommonEventOutput>
 
             _openAppService.SetOpenAppInFocus(openAppPackageId);
 
-            if (deviceControlOpenApptype == DeviceControlOpenAppType.None || string.IsNullOrEmpty(openAppPackageId))
+            if (deviceControlOpenApptype == DeviceControlOpenAppType.UNKNOWN || string.IsNullOrEmpty(openAppPackageId))
             {
                 return new CommonEventOutput(false);
             }

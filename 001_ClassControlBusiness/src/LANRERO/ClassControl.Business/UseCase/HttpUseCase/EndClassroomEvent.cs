@@ -1,5 +1,4 @@
 using ClassControl.Business.UseCase.EventUseCase;
-using ClassControl.Business.UseCase.NativeTask;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Dispatcher;
@@ -55,7 +54,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             try
             {
                 // Handle student removal event
-                if (data.EventTypeKey == DeviceControlEventType.STUDENT_REMOVE)
+                if (data.EventTypeKey == DeviceControlEventType.STUDENT_REMOVED)
                 {
                     Logger.I($"[EndClassroomEvent] Student removed from class: {Logger.MaskId(data.ClassId)}");
                     _repository.RemoveRoomById(data.ClassId);

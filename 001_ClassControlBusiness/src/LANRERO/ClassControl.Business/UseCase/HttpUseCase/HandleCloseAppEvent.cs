@@ -1,6 +1,5 @@
 using ClassControl.Business.Utils;
 using ClassControl.Business.UseCase.EventUseCase;
-using ClassControl.Business.UseCase.NativeTask;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Dispatcher;

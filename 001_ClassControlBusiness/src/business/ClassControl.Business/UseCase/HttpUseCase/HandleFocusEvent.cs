@@ -27,8 +27,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
         private const int FOCUS_RETRY_MAX_ATTEMPTS = 2;
         private const int FOCUS_RETRY_INTERVAL_MS = 1000;
 
-        public HandleFocusEvent(ISendDeviceControlEventService sendDeviceControlEventService, IRepository repository, INativeUseCaseFactory nativeUseCaseFactory, IToastService toastService, IEventUseCaseFactory eventUseCaseFactory, INativeTaskFactory nativeTaskFactory, ILockScreenWindowService lockScreenWindowService, IForegroundAppService foregroundAppService) :
-                                                     base(sendDeviceControlEventService, repository, nativeUseCaseFactory, toastService, eventUseCaseFactory)
+        public HandleFocusEvent(ISendDeviceControlEventService sendDeviceControlEventService, IRepository repository, INativeUseCaseFactory nativeUseCaseFactory, IToastService toastService, IEventUseCaseFactory eventUseCaseFactory, INativeTaskFactory nativeTaskFactory, ILockScreenWindowService lockScreenWindowService, IForegroundAppService foregroundAppService)
         {
             _sendDeviceControlEventService = sendDeviceControlEventService;
             irepository = repository;

@@ -1,3 +1,4 @@
+using ClassControl.Common;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Models.ClassControl;
 using ClassControl.Domain.Models.DeviceControl;

@@ -1,3 +1,4 @@
+using ClassControl.Common;
 using ClassControl.Domain.Enums.DeviceControl;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Contracts.Control;

@@ -1,5 +1,5 @@
+using ClassControl.Common;
 using ClassControl.Domain.Enums;
-using ClassControl.Domain.Enums.ClassControl;
 using ClassControl.Domain.Enums.DeviceControl;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Enums.Notification;
@@ -129,7 +129,7 @@ namespace ClassControl.Business.UseCase.EventUseCase
                                 return new CommonEventOutput(true);
                             }
                             // unlock logic
-                            _foregroundAppService.SetFocusLock(IntPtr.Zero);
+                            _foregroundAppService.SetFocusLock(IntPtr.Zero, string.Empty);
                             var hideWindowTask = _nativeUseCaseFactory.GetUseCase<WindowOperationInput, NativeUseCaseOutput>(ClassControlUseCaseType.HIDE_MAIN_WINDOW);
                             var clearMaximizeRestrictionTask = _nativeUseCaseFactory.GetUseCase<object, NativeUseCaseOutput>(ClassControlUseCaseType.CLEAR_WINDOW_MAXIMIZE_RESTRICTION);
                             List<Task<NativeUseCaseOutput>> unlockTasks = new();

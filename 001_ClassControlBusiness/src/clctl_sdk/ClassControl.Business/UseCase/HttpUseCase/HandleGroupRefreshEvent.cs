@@ -1,3 +1,4 @@
+using ClassControl.Common;
 using ClassControl.Domain.Contracts.Http;
 using ClassControl.Domain.Enums.Http;
 using ClassControl.Domain.Models.ClassControl;
