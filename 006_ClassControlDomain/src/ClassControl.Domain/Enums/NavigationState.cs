@@ -49,5 +49,6 @@ public enum NavigationState
 
     // States with no counterpart above
     StudentClassroomChoose,
+    /* where ClearAll (logout) leaves the app; no page of its own */
     ConnectivityDoctor
 }
