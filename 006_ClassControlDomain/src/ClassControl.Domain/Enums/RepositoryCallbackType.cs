@@ -28,5 +28,6 @@ public enum RepositoryCallbackType
     DeviceControlClassData = DEVICE_CONTROL_CLASS_DATA,
     GroupData = GROUPS,
     /* the pending screen share the teacher allowed: shows the screen share dialog */
-    ScreenShareStarted = SCREEN_SHARE_DIALOG
+    ScreenShareStarted = SCREEN_SHARE_DIALOG,
+    DeviceControlEvents = DEVICE_CONTROL_CLASS_DATA
 }

@@ -6,5 +6,11 @@ public enum AskToLeaveRequestState
     REQUESTED,
     ACCEPTED,
     DENIED,
-    TEACHER_DISCONNECT
+    TEACHER_DISCONNECT,
+
+    // Names the callers use for the states above
+    Accepted = ACCEPTED,
+    Rejected = DENIED,
+    Made = REQUESTED,
+    Leaved = TEACHER_DISCONNECT
 }

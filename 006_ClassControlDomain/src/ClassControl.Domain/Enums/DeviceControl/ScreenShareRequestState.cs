@@ -5,5 +5,19 @@ public enum ScreenShareRequestState
     DEFAULT,
     REQUESTED,
     ACCEPTED,
-    DENIED
+    DENIED,
+
+    // States with no counterpart above
+    DISCONNECT,
+    Cancelled,
+    SendingResponse,
+    ShareStarted,
+
+    // Names the callers use for the states above
+    ALLOW = ACCEPTED,
+    Approve = ACCEPTED,
+    Approved = ACCEPTED,
+    DENY = DENIED,
+    Made = REQUESTED,
+    Idle = DEFAULT
 }
