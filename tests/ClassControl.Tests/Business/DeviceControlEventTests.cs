@@ -222,4 +222,15 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         await app.SendAndAckAsync("MUTE", "ON", id, teacher); // the socket is still read
         Assert.True(app.Repo.GetDeviceControlClassData().IsAudioMuted);
     }
+
+    [Fact]
+    public async Task UserData_IsFetchedByIdAndKept()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+
+        var user = await app.Services.GetRequiredService<IUserDataService>().GetUserInfoAsync(app.UserId);
+
+        Assert.Equal("STUDENT", user?.UserRole);
+        Assert.Same(user, app.Repo.GetUserDetailById(app.UserId));
+    }
 }
