@@ -5,5 +5,10 @@ public enum DataChangeType
     Added,
     Updated,
     Removed,
-    Cleared
+    Cleared,
+
+    // Names the UI uses for the members above
+    Update = Updated,
+    Changed = Updated,
+    Clear = Cleared
 }

@@ -13,5 +13,8 @@ public enum RefreshSource
     /// <summary>
     /// Refresh was triggered when the host application was launched from the system tray.
     /// </summary>
-    TrayLaunch
+    TrayLaunch,
+
+    // Names the UI uses for the members above
+    RefreshSourceClassLaunch = TrayLaunch
 }

@@ -29,5 +29,21 @@ public enum RepositoryCallbackType
     GroupData = GROUPS,
     /* the pending screen share the teacher allowed: shows the screen share dialog */
     ScreenShareStarted = SCREEN_SHARE_DIALOG,
-    DeviceControlEvents = DEVICE_CONTROL_CLASS_DATA
+    DeviceControlEvents = DEVICE_CONTROL_CLASS_DATA,
+
+    // Names the UI uses for the members above
+    ArrayRoom = ALL_ROOMS,
+    RoomsDataChanged = ALL_ROOMS,
+    Room = ALL_ROOMS,
+    ArrayNotices = STUDENT_NOTICES,
+    StudentHomeNotices = STUDENT_NOTICES,
+    ArrayGroups = GROUPS,
+    ActiveStudentEntity = SingleClassroomUpdate,
+    BoolDResetTimer = DEVICE_CONTROL_CLASS_DATA,
+    DeviceControlClass = DEVICE_CONTROL_CLASS_DATA,
+    DeviceControlClassChanged = DEVICE_CONTROL_CLASS_DATA,
+    DeviceControlData = DEVICE_CONTROL_CLASS_DATA,
+    CALLBACK_TYPE_SHOW_SCREEN_SHARE_DIALOG = SCREEN_SHARE_DIALOG,
+    LivekitAccessToken = LIVEKIT_TOKEN,
+    User = USER_INFO
 }

@@ -19,5 +19,8 @@ public enum ScreenShareRequestState
     Approved = ACCEPTED,
     DENY = DENIED,
     Made = REQUESTED,
-    Idle = DEFAULT
+    Idle = DEFAULT,
+
+    // Names the UI uses for the members above
+    None = DEFAULT
 }

@@ -25,5 +25,11 @@ public enum HttpUseCaseType
     JoinClass = JOIN_CLASS,
     JoinClassFromDialog = JOIN_CLASS_FROM_DIALOG,
     PublishDeviceInfo = PUBLISH_DEVICE_INFO,
-    RegisterDevice = REGISTER_DEVICE
+    RegisterDevice = REGISTER_DEVICE,
+
+    // Names the UI uses for the members above
+    Official = LOGOUT,
+    CheckRoomInfoOnAppStart = GET_ROOMS,
+    Invoke = REGISTER_DEVICE,
+    UpdateAdminActivityAsync = PUBLISH_DEVICE_INFO
 }
