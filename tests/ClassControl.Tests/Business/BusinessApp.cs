@@ -1,6 +1,7 @@
 using System.Reflection;
 using System.Text.Json.Nodes;
 using ClassControl.Business;
+using ClassControl.Domain.Contracts.Application;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Dispatcher;
 using ClassControl.Domain.Contracts.Http;
@@ -17,7 +18,7 @@ namespace ClassControl.Tests.Business;
 
 /// <summary>
 /// The program's container (AddDatabaseRepository + AddInteractionServices + AddBusinessServices) with recording doubles
-/// for the UI services only, SQLite in a temp folder, a student signed in at the ClassroomServer stand-in.
+/// for the UI services only, SQLite in a temp folder; StartAsync signs a student in at the ClassroomServer stand-in.
 /// </summary>
 public sealed class BusinessApp : IDisposable
 {
@@ -29,7 +30,7 @@ public sealed class BusinessApp : IDisposable
     public IRepository Repo => Services.GetRequiredService<IRepository>();
     public string UserId => Repo.GetCurrentUser()!.Id!;
 
-    private BusinessApp(InteractionFixture server)
+    public BusinessApp(InteractionFixture server)
     {
         _server = server;
         var toast = DispatchProxy.Create<IToastService, RecordingDouble>();
@@ -39,6 +40,7 @@ public sealed class BusinessApp : IDisposable
             .AddInteractionServices()
             .AddBusinessServices()
             .AddSingleton(toast)
+            .AddSingleton(Ui.As<INetworkDialogService>())
             .AddSingleton(Ui.As<ILockScreenWindowService>())
             .AddSingleton(Ui.As<IWindowRestoreService>())
             .AddSingleton(Ui.As<IInAppNotificationService>())
@@ -121,7 +123,7 @@ public sealed class BusinessApp : IDisposable
 }
 
 /// <summary>
-/// Recording double for the UI services (toast, lock-screen window, window restore, in-app notification, dispatcher):
+/// Recording double for the UI services (toast, network dialog, lock-screen window, window restore, in-app notification, dispatcher):
 /// records each call, runs dispatched actions at once, answers window creation with true.
 /// </summary>
 public class RecordingDouble : DispatchProxy

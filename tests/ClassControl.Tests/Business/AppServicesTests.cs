@@ -1,0 +1,98 @@
+using ClassControl.Domain.Contracts.Application;
+using ClassControl.Domain.Contracts.Control;
+using ClassControl.Domain.Contracts.Http;
+using ClassControl.Domain.Contracts.Livekit;
+using ClassControl.Domain.Contracts.NativeTask;
+using ClassControl.Domain.Contracts.Notification;
+using ClassControl.Domain.Contracts.Repository;
+using ClassControl.Domain.Enums.NativeTask;
+using ClassControl.Domain.Models.ClassControl;
+using ClassControl.Tests.External;
+using ClassControl.Tests.Interaction;
+using Microsoft.Extensions.DependencyInjection;
+using Xunit;
+
+namespace ClassControl.Tests.Business;
+
+[Collection(DataFolderCollection.Name)]
+public class AppServicesTests(InteractionFixture server) : IClassFixture<InteractionFixture>
+{
+    /// <summary>
+    /// What App and ServiceProvider (002 Common/Provider/ServiceProvider.cs) resolve, besides the UI services App registers itself.
+    /// IWindowEnumerationService, IDrawingEventService, IDrawingEventHandler and IDisplayControlService have no implementation
+    /// yet; only ServiceProvider and the UI name them, no business job does.
+    /// </summary>
+    [Theory]
+    [InlineData(typeof(IRepository))]
+    [InlineData(typeof(ILiveKitService))]
+    [InlineData(typeof(IHttpTaskFactory))]
+    [InlineData(typeof(INativeTaskFactory))]
+    [InlineData(typeof(IHttpUseCaseFactory))]
+    [InlineData(typeof(INativeUseCaseFactory))]
+    [InlineData(typeof(IEventUseCaseFactory))]
+    [InlineData(typeof(IOpenAppService))]
+    [InlineData(typeof(IWnsNotificationService))]
+    [InlineData(typeof(IWebSocketService))]
+    [InlineData(typeof(IDeviceControlEventService))]
+    [InlineData(typeof(ISendDeviceControlEventService))]
+    [InlineData(typeof(IRunningAppEventService))]
+    [InlineData(typeof(INetworkControlService))]
+    [InlineData(typeof(IBatteryControlService))]
+    [InlineData(typeof(IAudioControlService))]
+    [InlineData(typeof(IUserDataService))]
+    [InlineData(typeof(INetworkConnectivityUseCase))]
+    [InlineData(typeof(INotificationHandlerFactory))]
+    [InlineData(typeof(IWnsNotificationHandlerService))]
+    [InlineData(typeof(IRefreshDataUseCase))]
+    [InlineData(typeof(ITimerServiceFactory))]
+    [InlineData(typeof(IAppUpdateService), true)] // its constructor reads Package.Current: built in the packaged app only
+    public void EveryServiceTheAppAsksFor_IsBuilt(Type service, bool packagedOnly = false)
+    {
+        using var app = new BusinessApp(server);
+
+        if (packagedOnly)
+            Assert.True(app.Services.GetRequiredService<IServiceProviderIsService>().IsService(service));
+        else
+            Assert.IsAssignableFrom(service, app.Services.GetRequiredService(service));
+    }
+
+    [Fact]
+    public async Task GetFocus_TheCloseAppJobsFirstStep_IsServed()
+    {
+        using var app = new BusinessApp(server);
+
+        var focus = app.Services.GetRequiredService<INativeUseCaseFactory>().GetUseCase(ClassControlUseCaseType.GET_FOCUS);
+
+        Assert.False((await focus.Execute(new NativeUseCaseCommonInput(IntPtr.Zero))).IsSuccess); // no window to bring forward
+    }
+
+    [Fact]
+    public async Task CountdownTimer_CountsDownOnTheServersClock_AndReportsCompletion()
+    {
+        using var app = new BusinessApp(server);
+        // the session started a minute ago by the server's clock; the local clock is hours off
+        var serverNow = DateTime.UtcNow.AddHours(-3);
+        using var timer = app.Services.GetRequiredService<ITimerServiceFactory>()
+            .CreateCountdownTimer(serverNow.AddMinutes(-1), TimeSpan.FromMinutes(1) + TimeSpan.FromMilliseconds(600), TimeSpan.FromMilliseconds(50), serverNow);
+        var ticks = new List<TimeSpan>();
+        var progress = new List<double>();
+        var completed = new TaskCompletionSource();
+        timer.TimerTick += (_, left) => { lock (ticks) ticks.Add(left); };
+        timer.ProgressChanged += (_, p) => { lock (progress) progress.Add(p); };
+        timer.TimerCompleted += (_, _) => completed.TrySetResult();
+
+        Assert.Equal(TimeSpan.FromMilliseconds(600), timer.TimeRemaining);
+        timer.Start();
+        await completed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+
+        Assert.Equal(TimeSpan.Zero, timer.TimeRemaining);
+        Assert.False(timer.IsRunning);
+        lock (ticks)
+        {
+            Assert.True(ticks.Count >= 2);
+            Assert.All(ticks, left => Assert.InRange(left, TimeSpan.FromTicks(1), TimeSpan.FromMilliseconds(600)));
+            Assert.True(ticks[0] > ticks[^1]);
+        }
+        lock (progress) Assert.Equal(1.0, progress.Last());
+    }
+}
