@@ -56,12 +56,14 @@ public class AppServicesTests(InteractionFixture server) : IClassFixture<Interac
             Assert.IsAssignableFrom(service, app.Services.GetRequiredService(service));
     }
 
-    [Fact]
-    public async Task GetFocus_TheCloseAppJobsFirstStep_IsServed()
+    [Theory]
+    [InlineData(ClassControlUseCaseType.GET_FOCUS)]                // close app: bring its window forward first
+    [InlineData(ClassControlUseCaseType.AppFocusCollapsToTaskBar)] // relaunched focus app goes to the taskbar
+    public async Task WindowUseCases_TheAppJobsRequest_AreServed(ClassControlUseCaseType type)
     {
         using var app = new BusinessApp(server);
 
-        var focus = app.Services.GetRequiredService<INativeUseCaseFactory>().GetUseCase(ClassControlUseCaseType.GET_FOCUS);
+        var focus = app.Services.GetRequiredService<INativeUseCaseFactory>().GetUseCase(type);
 
         Assert.False((await focus.Execute(new NativeUseCaseCommonInput(IntPtr.Zero))).IsSuccess); // no window to bring forward
     }

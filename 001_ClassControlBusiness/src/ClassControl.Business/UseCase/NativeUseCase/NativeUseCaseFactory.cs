@@ -38,6 +38,7 @@ namespace ClassControl.Business.UseCase.NativeUseCase
                 ClassControlUseCaseType.AllowExit => new AllowExitUseCase(_repository, _nativeTaskFactory),
                 ClassControlUseCaseType.AllowMinimizeOwnApplication => new AllowMinimizeOwnApp(_repository, _nativeTaskFactory),
                 ClassControlUseCaseType.GET_FOCUS => new GetFocusUseCase(_repository, _nativeTaskFactory),
+                ClassControlUseCaseType.AppFocusCollapsToTaskBar => new CollapseToTaskBarUseCase(_repository, _nativeTaskFactory),
                 _ => throw new ArgumentException($"Unsupported use case type: {useCaseType}")
             };
         }
