@@ -372,7 +372,7 @@ namespace ClassControl.UI.View.ClassDetail
                 return;
             }
 
-            ToastHelper.ShowToast("SCREEN_SHARE_ALREADY_REQUESTED", SnackBarDuration.Short);
+            ToastHelper.ShowToast(_resourceLoader.GetString("SCREEN_SHARE_ALREADY_REQUESTED"), SnackBarDuration.Short);
         }
 
 
@@ -673,7 +673,7 @@ namespace ClassControl.UI.View.ClassDetail
                 return;
             }
 
-            ToastHelper.ShowToast("SCREEN_SHARE_ALREADY_REQUESTED", SnackBarDuration.Short);
+            ToastHelper.ShowToast(_resourceLoader.GetString("SCREEN_SHARE_ALREADY_REQUESTED"), SnackBarDuration.Short);
         }
 
         public void TriggerRaiseHand()
