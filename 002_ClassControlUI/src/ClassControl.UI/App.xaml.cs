@@ -2,6 +2,7 @@ using System.Text;
 using ClassControl.ClassControl_UI_XamlTypeInfo;
 using ClassControl.Business;
 using ClassControl.Common;
+using ClassControl.CommonUtils;
 using ClassControl.CommonUtils.Background;
 using ClassControl.CommonUtils.Dialog;
 using ClassControl.CommonUtils.Helpers;
@@ -11,6 +12,7 @@ using ClassControl.CommonUtils.Toast;
 using ClassControl.CommonUtils.Tray;
 using ClassControl.Domain.Contracts.Application;
 using ClassControl.Domain.Contracts.Control;
+using ClassControl.Domain.Contracts.Dispatcher;
 using ClassControl.Domain.Contracts.Notification;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
@@ -324,6 +326,7 @@ namespace ClassControl
             services.AddSingleton<IWindowRestoreService, WindowRestoreService>();
             services.AddSingleton<IInAppNotificationService, InAppNotificationService>();
             services.AddSingleton<ILockScreenWindowService, LockScreenWindowService>();
+            services.AddSingleton<IDispactcherQueue, UIDispatcherQueue>();
             Logger.I("Business Services initialized successfully with DI");
         }
 

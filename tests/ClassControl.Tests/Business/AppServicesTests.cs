@@ -1,10 +1,5 @@
 using ClassControl.Domain.Contracts.Application;
-using ClassControl.Domain.Contracts.Control;
-using ClassControl.Domain.Contracts.Http;
-using ClassControl.Domain.Contracts.Livekit;
 using ClassControl.Domain.Contracts.NativeTask;
-using ClassControl.Domain.Contracts.Notification;
-using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums.NativeTask;
 using ClassControl.Domain.Models.ClassControl;
 using ClassControl.Tests.External;
@@ -17,45 +12,6 @@ namespace ClassControl.Tests.Business;
 [Collection(DataFolderCollection.Name)]
 public class AppServicesTests(InteractionFixture server) : IClassFixture<InteractionFixture>
 {
-    /// <summary>
-    /// What App and ServiceProvider (002 Common/Provider/ServiceProvider.cs) resolve, besides the UI services App registers itself.
-    /// IWindowEnumerationService, IDrawingEventService, IDrawingEventHandler and IDisplayControlService have no implementation
-    /// yet; only ServiceProvider and the UI name them, no business job does.
-    /// </summary>
-    [Theory]
-    [InlineData(typeof(IRepository))]
-    [InlineData(typeof(ILiveKitService))]
-    [InlineData(typeof(IHttpTaskFactory))]
-    [InlineData(typeof(INativeTaskFactory))]
-    [InlineData(typeof(IHttpUseCaseFactory))]
-    [InlineData(typeof(INativeUseCaseFactory))]
-    [InlineData(typeof(IEventUseCaseFactory))]
-    [InlineData(typeof(IOpenAppService))]
-    [InlineData(typeof(IWnsNotificationService))]
-    [InlineData(typeof(IWebSocketService))]
-    [InlineData(typeof(IDeviceControlEventService))]
-    [InlineData(typeof(ISendDeviceControlEventService))]
-    [InlineData(typeof(IRunningAppEventService))]
-    [InlineData(typeof(INetworkControlService))]
-    [InlineData(typeof(IBatteryControlService))]
-    [InlineData(typeof(IAudioControlService))]
-    [InlineData(typeof(IUserDataService))]
-    [InlineData(typeof(INetworkConnectivityUseCase))]
-    [InlineData(typeof(INotificationHandlerFactory))]
-    [InlineData(typeof(IWnsNotificationHandlerService))]
-    [InlineData(typeof(IRefreshDataUseCase))]
-    [InlineData(typeof(ITimerServiceFactory))]
-    [InlineData(typeof(IAppUpdateService), true)] // its constructor reads Package.Current: built in the packaged app only
-    public void EveryServiceTheAppAsksFor_IsBuilt(Type service, bool packagedOnly = false)
-    {
-        using var app = new BusinessApp(server);
-
-        if (packagedOnly)
-            Assert.True(app.Services.GetRequiredService<IServiceProviderIsService>().IsService(service));
-        else
-            Assert.IsAssignableFrom(service, app.Services.GetRequiredService(service));
-    }
-
     [Theory]
     [InlineData(ClassControlUseCaseType.GET_FOCUS)]                // close app: bring its window forward first
     [InlineData(ClassControlUseCaseType.AppFocusCollapsToTaskBar)] // relaunched focus app goes to the taskbar

@@ -1,17 +1,8 @@
-using ClassControl.Business;
-using ClassControl.CommonUtils.Background;
-using ClassControl.CommonUtils.Dialog;
-using ClassControl.CommonUtils.Locking;
-using ClassControl.CommonUtils.Notification;
-using ClassControl.CommonUtils.Toast;
-using ClassControl.Domain.Contracts.Application;
-using ClassControl.Domain.Contracts.Control;
+using System.Reflection;
+using System.Runtime.CompilerServices;
 using ClassControl.Domain.Contracts.Dispatcher;
-using ClassControl.Domain.Contracts.Notification;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Models;
-using ClassControl.Interaction;
-using Database;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClassControl.Tests.UI;
@@ -33,16 +24,8 @@ internal static class UiServices
         Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", dataDir);
         try
         {
-            var services = new ServiceCollection();
-            services.AddDatabaseRepository();
-            services.AddInteractionServices();
-            services.AddBusinessServices();
-            services.AddSingleton<IToastService, ToastService>();
-            services.AddSingleton<INetworkDialogService, NetworkDialogService>();
-            services.AddSingleton<IWindowRestoreService, WindowRestoreService>();
-            services.AddSingleton<IInAppNotificationService, InAppNotificationService>();
-            services.AddSingleton<ILockScreenWindowService, LockScreenWindowService>();
-            services.AddSingleton<IDispactcherQueue, ImmediateDispatcher>();
+            var services = AppServices();
+            services.AddSingleton<IDispactcherQueue, ImmediateDispatcher>(); // the last registration wins
             Provider.ServiceProvider.InitializeServiceProvider(services.BuildServiceProvider());
 
             var repository = Provider.ServiceProvider.Repository;
@@ -61,6 +44,19 @@ internal static class UiServices
         {
             Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", null);
         }
+    }
+
+    /// <summary>
+    /// The registrations App.InitializeServices makes, by App's own (private) methods: InitializeDatabaseAndInteractionServices,
+    /// then InitializeBusinessServices. App itself is not constructed (its constructor starts WinUI).
+    /// </summary>
+    public static ServiceCollection AppServices()
+    {
+        var services = new ServiceCollection();
+        var app = RuntimeHelpers.GetUninitializedObject(typeof(App));
+        foreach (var step in new[] { "InitializeDatabaseAndInteractionServices", "InitializeBusinessServices" })
+            typeof(App).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(app, [services]);
+        return services;
     }
 
     private sealed class ImmediateDispatcher : IDispactcherQueue
