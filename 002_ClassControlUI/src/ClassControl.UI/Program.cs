@@ -55,7 +55,8 @@ namespace ClassControl {
         private static int Main(string[] args)
         {
             ClassControl.Common.Logger.Init(
-                new DirectoryInfo(System.IO.Path.Combine(Windows.Storage.ApplicationData.Current.LocalFolder.Path, "Contoso", "ClassControl", "logs")),
+                // CLASSCONTROL_DATA_DIR: data folder for an unpackaged run (no ApplicationData there), as SQLiteDataStore reads it
+                new DirectoryInfo(System.IO.Path.Combine(Environment.GetEnvironmentVariable("CLASSCONTROL_DATA_DIR") ?? Windows.Storage.ApplicationData.Current.LocalFolder.Path, "Contoso", "ClassControl", "logs")),
                 "ClassControl.log"
             );
             ClassControl.Common.Logger.Initialize();

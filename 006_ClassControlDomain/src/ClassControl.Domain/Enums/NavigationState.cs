@@ -29,8 +29,9 @@ public enum NavigationState
     Lock = LockScreen,
     STATE_NAV_STUDENT_HOME = StudentHome,
     MAIN = StudentHome,
+    ClassRoom = StudentHome,              // where sign-in lands (UserViewModel), as auto-login lands on STATE_NAV_STUDENT_HOME
+    StudentClassroomChoose = StudentHome, // the class list a class card is chosen from (ClassCard)
     STATE_NAV_CLASS_INFO = ClassDetail,
-    ClassRoom = ClassDetail,
     Classroom = ClassDetail,
     StudentClassRoom = ClassDetail,
     JoinedClassControl = ClassDetail,
@@ -48,7 +49,6 @@ public enum NavigationState
     STATE_NAV_OPEN_SOURCE = OpenSourceLicense,
 
     // States with no counterpart above
-    StudentClassroomChoose,
     /* where ClearAll (logout) leaves the app; no page of its own */
     ConnectivityDoctor
 }
