@@ -1,8 +1,8 @@
 using System.Diagnostics;
-using System.Runtime.InteropServices;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Models;
+using static ClassControl.Common.WindowPolicies.NativeMethods;
 
 namespace ClassControl.Business.Service
 {
@@ -15,26 +15,7 @@ namespace ClassControl.Business.Service
     {
         private const int WatchdogIntervalMs = 1500;
         private const int SW_SHOWNOACTIVATE = 4;
-        private const int SW_RESTORE = 9;
-        private const uint SWP_NOSIZE = 0x0001;
-        private const uint SWP_NOMOVE = 0x0002;
         private const uint SWP_NOACTIVATE = 0x0010;
-        private static readonly IntPtr HWND_TOPMOST = new(-1);
-
-        [DllImport("user32.dll")]
-        private static extern IntPtr GetForegroundWindow();
-        [DllImport("user32.dll")]
-        private static extern bool SetForegroundWindow(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-        [DllImport("user32.dll")]
-        private static extern bool IsWindow(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern bool IsIconic(IntPtr hWnd);
-        [DllImport("user32.dll")]
-        private static extern bool ShowWindow(IntPtr hWnd, int nCmdShow);
-        [DllImport("user32.dll")]
-        private static extern bool SetWindowPos(IntPtr hWnd, IntPtr hWndInsertAfter, int x, int y, int cx, int cy, uint uFlags);
 
         private readonly object _lock = new();
         private readonly List<IntPtr> _backgroundWindows = new();

@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using ClassControl.Business.Helpers;
 using ClassControl.Common;
+using ClassControl.Common.WindowPolicies;
 using ClassControl.Domain.Contracts.Control;
 
 namespace ClassControl.Business.Service
@@ -41,8 +42,6 @@ namespace ClassControl.Business.Service
         [DllImport("user32.dll")]
         private static extern IntPtr GetAncestor(IntPtr hwnd, uint gaFlags);
         [DllImport("user32.dll")]
-        private static extern uint GetWindowThreadProcessId(IntPtr hWnd, out uint lpdwProcessId);
-        [DllImport("user32.dll")]
         private static extern IntPtr SendMessageTimeout(IntPtr hWnd, uint msg, IntPtr wParam, IntPtr lParam, uint flags, uint timeout, out IntPtr result);
 
         private readonly LowLevelHook _hook;
@@ -77,7 +76,7 @@ namespace ClassControl.Business.Service
 
             var window = GetAncestor(WindowFromPoint(mouse.pt), GA_ROOT);
             if (window == IntPtr.Zero) return false;
-            GetWindowThreadProcessId(window, out var pid);
+            NativeMethods.GetWindowThreadProcessId(window, out var pid);
             if (window != _targetWindow && (_processId == 0 || pid != _processId)) return false;
 
             var point = (IntPtr)((mouse.pt.y << 16) | (mouse.pt.x & 0xFFFF));
