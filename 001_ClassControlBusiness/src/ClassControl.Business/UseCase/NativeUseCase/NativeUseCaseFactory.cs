@@ -1,5 +1,6 @@
 using ClassControl.Business.UseCase.EventUseCase;
 using ClassControl.Business.UseCase.NativeUseCase;
+using ClassControl.Common.WindowPolicies;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.NativeTask;
 using ClassControl.Domain.Contracts.Repository;
@@ -37,8 +38,10 @@ namespace ClassControl.Business.UseCase.NativeUseCase
                 ClassControlUseCaseType.BlockExit => new BlockExitUseCase(_repository, _nativeTaskFactory),
                 ClassControlUseCaseType.AllowExit => new AllowExitUseCase(_repository, _nativeTaskFactory),
                 ClassControlUseCaseType.AllowMinimizeOwnApplication => new AllowMinimizeOwnApp(_repository, _nativeTaskFactory),
-                ClassControlUseCaseType.GET_FOCUS => new GetFocusUseCase(_repository, _nativeTaskFactory),
-                ClassControlUseCaseType.AppFocusCollapsToTaskBar => new CollapseToTaskBarUseCase(_repository, _nativeTaskFactory),
+                ClassControlUseCaseType.GET_FOCUS => new WindowCommandUseCase(_repository, _nativeTaskFactory, "GET_FOCUS", NativeMethods.SetForegroundWindow),
+                // ShowWindow returns whether the window was visible before, not success
+                ClassControlUseCaseType.AppFocusCollapsToTaskBar => new WindowCommandUseCase(_repository, _nativeTaskFactory, "AppFocusCollapsToTaskBar",
+                    hWnd => { NativeMethods.ShowWindow(hWnd, NativeMethods.SW_MINIMIZE); return NativeMethods.IsWindow(hWnd); }),
                 _ => throw new ArgumentException($"Unsupported use case type: {useCaseType}")
             };
         }
