@@ -4,8 +4,8 @@ using System.Runtime.CompilerServices;
 using ClassControl.Common;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
-using ClassControl.Interaction.Constants;
 using ClassControl.Provider;
+using ClassControl.UI.View.Onboarding;
 using Microsoft.UI.Xaml.Controls;
 using Samsung.OneUI.WinUI.Controls;
 using Windows.ApplicationModel;
@@ -45,38 +45,9 @@ public class AboutViewModel : INotifyPropertyChanged, IDisposable
     }
 
     /// <summary>
-    /// 서버 환경(Prod/Dev)을 고르는 다이얼로그 (테스트/디버그용)
+    /// 서버 환경(Prod/Dev)을 고르는 다이얼로그 (테스트/디버그용): the Onboarding page's environment selector
     /// </summary>
-    public async void ShowEnvironmentPasswordDialog(Page page)
-    {
-        try
-        {
-            var currentEnv = _repository.GetEnvironment();
-            var dialog = new OneUIDialog
-            {
-                XamlRoot = page.XamlRoot,
-                Title = "Select Environment",
-                Content = $"Current environment: {currentEnv}\n\nSelect the environment to use:",
-                Action1ButtonText = "Prod",
-                Action2ButtonText = "Dev",
-                IsLightDismissEnabled = true
-            };
-
-            var result = await dialog.ShowAsync();
-            string? environment = result == OneUIContentDialogResult.Action1 ? "Prod"
-                : result == OneUIContentDialogResult.Action2 ? "Dev" : null;
-            if (environment != null)
-            {
-                _repository.SetEnvironment(environment);
-                ServerConstants.SetEnvironment(environment);
-                Logger.I($"[AboutViewModel] Environment set to {environment}");
-            }
-        }
-        catch (Exception ex)
-        {
-            Logger.E($"[AboutViewModel] Environment dialog failed: {ex.Message}");
-        }
-    }
+    public void ShowEnvironmentPasswordDialog(Page page) => OnboardingPage.ShowEnvironmentSelectorDialog(page.XamlRoot, _repository);
 
     private static string GetAppVersion()
     {

@@ -102,7 +102,7 @@ public sealed partial class OnboardingPage : Microsoft.UI.Xaml.Controls.Page, ID
             _clickCount = 0;
             _clickResetTokenSource?.Cancel();
             _clickResetTokenSource = null;
-            ShowEnvironmentSelectorDialog();
+            ShowEnvironmentSelectorDialog(this.Content?.XamlRoot, _repository);
             return;
         }
         Logger.I($"Count: {_clickCount}");
@@ -128,14 +128,14 @@ public sealed partial class OnboardingPage : Microsoft.UI.Xaml.Controls.Page, ID
         }, token);
     }
 
-    private async void ShowEnvironmentSelectorDialog()
+    internal static async void ShowEnvironmentSelectorDialog(XamlRoot? xamlRoot, IRepository repository)
     {
         try
         {
-            var currentEnv = _repository.GetEnvironment();
+            var currentEnv = repository.GetEnvironment();
             var dialog = new OneUIDialog
             {
-                XamlRoot = this.Content?.XamlRoot,
+                XamlRoot = xamlRoot,
                 Title = "Select Environment",
                 Content = $"Current environment: {currentEnv}\n\nSelect the environment to use:",
                 Action1ButtonText = "Prod",
@@ -146,13 +146,13 @@ public sealed partial class OnboardingPage : Microsoft.UI.Xaml.Controls.Page, ID
             var result = await dialog.ShowAsync();
             if (result == OneUIContentDialogResult.Action1)
             {
-                _repository.SetEnvironment("Prod");
+                repository.SetEnvironment("Prod");
                 ServerConstants.SetEnvironment("Prod");
                 Logger.I("[OnboardingPage] Environment set to Prod");
             }
             else if (result == OneUIContentDialogResult.Action2)
             {
-                _repository.SetEnvironment("Dev");
+                repository.SetEnvironment("Dev");
                 ServerConstants.SetEnvironment("Dev");
                 Logger.I("[OnboardingPage] Environment set to Dev");
             }
