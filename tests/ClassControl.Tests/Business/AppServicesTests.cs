@@ -33,16 +33,17 @@ public class AppServicesTests(InteractionFixture server) : IClassFixture<Interac
         using var timer = app.Services.GetRequiredService<ITimerServiceFactory>()
             .CreateCountdownTimer(serverNow.AddMinutes(-1), TimeSpan.FromMinutes(1) + TimeSpan.FromMilliseconds(600), TimeSpan.FromMilliseconds(50), serverNow);
         var ticks = new List<TimeSpan>();
-        var progress = new List<double>();
-        var completed = new TaskCompletionSource();
+        var completed = false;
+        var done = new TaskCompletionSource(); // the 100% progress, raised right after TimerCompleted
         timer.TimerTick += (_, left) => { lock (ticks) ticks.Add(left); };
-        timer.ProgressChanged += (_, p) => { lock (progress) progress.Add(p); };
-        timer.TimerCompleted += (_, _) => completed.TrySetResult();
+        timer.ProgressChanged += (_, p) => { if (p == 1.0) done.TrySetResult(); };
+        timer.TimerCompleted += (_, _) => completed = true;
 
         Assert.Equal(TimeSpan.FromMilliseconds(600), timer.TimeRemaining);
         timer.Start();
-        await completed.Task.WaitAsync(TimeSpan.FromSeconds(10));
+        await done.Task.WaitAsync(TimeSpan.FromSeconds(10));
 
+        Assert.True(completed);
         Assert.Equal(TimeSpan.Zero, timer.TimeRemaining);
         Assert.False(timer.IsRunning);
         lock (ticks)
@@ -51,6 +52,5 @@ public class AppServicesTests(InteractionFixture server) : IClassFixture<Interac
             Assert.All(ticks, left => Assert.InRange(left, TimeSpan.FromTicks(1), TimeSpan.FromMilliseconds(600)));
             Assert.True(ticks[0] > ticks[^1]);
         }
-        lock (progress) Assert.Equal(1.0, progress.Last());
     }
 }

@@ -89,7 +89,7 @@ public sealed class BusinessApp : IDisposable
         return (id, teacher);
     }
 
-    public Task SendRawAsync(string message) => _server.TeacherAsync($"/events?userId={UserId}", message);
+    public Task SendRawAsync(string message) => _server.DeliverAsync(UserId, message);
 
     /// <summary>The messages this student sent over the socket, parsed.</summary>
     public async Task<List<JsonNode>> SentAsync() =>

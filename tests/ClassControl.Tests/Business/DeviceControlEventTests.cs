@@ -172,8 +172,7 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         Assert.Equal(ScreenShareRequestState.Cancelled, app.Repo.GetDeviceControlClassData().AskToShareRequest);
 
         await app.SendAsync("ALLOW_SCREEN_SHARE", classId: id, operationId: "op-share", senderId: teacher);
-        await BusinessApp.Until(() => app.Repo.GetPendingScreenShareOperationId() == "op-share");
-        Assert.True(app.Repo.GetDeviceControlClassData().IsTeacherInitiatedShare);
+        await BusinessApp.Until(() => app.Repo.GetPendingScreenShareOperationId() == "op-share" && app.Repo.GetDeviceControlClassData().IsTeacherInitiatedShare);
         Assert.DoesNotContain(await app.SentAsync(), m => (string?)m["operationId"] == "op-share");
     }
 

@@ -79,6 +79,11 @@ public sealed class InteractionFixture : IAsyncLifetime
         var response = await _browser.SendAsync(request);
         return JsonNode.Parse(await response.Content.ReadAsStringAsync())!;
     }
+
+    /// <summary>The teacher's side sends a message to the student's socket, again until it was delivered:
+    /// a socket that has just connected is registered at the stand-in a moment later.</summary>
+    public Task DeliverAsync(string userId, string message) =>
+        Business.BusinessApp.UntilAsync(async () => (int)(await TeacherAsync($"/events?userId={userId}", message))["delivered"]! > 0);
 }
 
 /// <summary>A fresh data folder (CLASSCONTROL_DATA_DIR) for one test.</summary>

@@ -22,7 +22,7 @@ public class WebSocketServiceTests(InteractionFixture server) : IClassFixture<In
         var userId = repo.GetCurrentUser()!.Id;
         Assert.True((await socket.ConnectAsync()).IsConnected);
 
-        await server.TeacherAsync($"/events?userId={userId}", """{"type":"LOCK_SCREEN"}""");
+        await server.DeliverAsync(userId, """{"type":"LOCK_SCREEN"}""");
         Assert.Equal("""{"type":"LOCK_SCREEN"}""", await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
 
         Assert.True(await socket.SendMessageAsync("""{"type":"HAND_RAISE"}"""));
@@ -35,7 +35,7 @@ public class WebSocketServiceTests(InteractionFixture server) : IClassFixture<In
         await closed.Task.WaitAsync(Wait);
         await Until(() => Task.FromResult(socket.IsConnected));
 
-        await server.TeacherAsync($"/events?userId={userId}", "after reconnect");
+        await server.DeliverAsync(userId, "after reconnect");
         Assert.Equal("after reconnect", await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
         await socket.DisconnectAsync();
     }
