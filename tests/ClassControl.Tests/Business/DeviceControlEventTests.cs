@@ -165,6 +165,10 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         await app.SendAndAckAsync("SCREEN_SHARE", "DENY", id, teacher);
         var update = await app.SentOneAsync(m => (string?)m["payload"]?["eventTypeKey"] == "SCREEN_SHARE");
         Assert.Equal("DISCONNECT", (string?)update["payload"]!["eventTypeValue"]);
+        // sharing allowed: the state the End-sharing overlay and the end dialog keep it up for
+        await app.SendAndAckAsync("SCREEN_SHARE", "ALLOW", id, teacher);
+        Assert.Equal(ScreenShareRequestState.ShareStarted, app.Repo.GetAskForShareState());
+        Assert.Equal(ScreenShareRequestState.SendingResponse, app.Repo.GetAskForShareState());
 
         await app.SendAndAckAsync("SCREEN_SHARER_ID", "other-student", id, teacher);
         Assert.Equal("other-student", app.Repo.GetScreenSharer());

@@ -8,7 +8,5 @@ public enum UpdatePhase
     // Names the callers use for the phases above
     Download = Staging,
     Install = Installing,
-
-    // Phases with no counterpart above
-    WindowsUpdate
+    WindowsUpdate = Staging // raised as the download starts
 }

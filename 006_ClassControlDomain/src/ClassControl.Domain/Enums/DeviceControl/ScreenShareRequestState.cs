@@ -10,8 +10,6 @@ public enum ScreenShareRequestState
     // States with no counterpart above
     DISCONNECT,
     Cancelled,
-    SendingResponse,
-    ShareStarted,
 
     // Names the callers use for the states above
     ALLOW = ACCEPTED,
@@ -22,5 +20,7 @@ public enum ScreenShareRequestState
     Idle = DEFAULT,
 
     // Names the UI uses for the members above
-    None = DEFAULT
+    None = DEFAULT,
+    ShareStarted = ACCEPTED,    // sharing in progress (the End-sharing overlay)
+    SendingResponse = ACCEPTED
 }
