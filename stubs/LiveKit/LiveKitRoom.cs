@@ -1,5 +1,5 @@
 // Stand-in for the LiveKit C# SDK's room (no media server exists here): a room that a participant
-// connects to and that hands on the data-stream chunks other participants send.
+// connects to; no other participant's data-stream chunks arrive.
 namespace LiveKit
 {
     public class LiveKitRoom
@@ -12,9 +12,6 @@ namespace LiveKit
 
         /// <summary>Identities of the other participants in the room (none: no media server relays them here).</summary>
         public IReadOnlyCollection<string> RemoteParticipantIdentities { get; } = Array.Empty<string>();
-
-        /// <summary>Hands a received data-stream chunk to the subscribers.</summary>
-        public void OnStreamData(byte[] data, string participantIdentity) => StreamDataReceived?.Invoke(data, participantIdentity);
 
         /// <summary>Joins the room at the server URL with the access token the classroom server granted.</summary>
         public Task ConnectAsync(string url, string token)
