@@ -18,24 +18,17 @@ public class TrayService
     public TrayService(MainWindow window)
     {
         _window = window;
-        try
+        _icon = new Icon(Path.Combine(AppContext.BaseDirectory, "Assets/Icons/TrayIcon.ico"));
+        _trayIcon = new TrayIcon { Icon = _icon.Handle, ToolTip = window.Title, UseStandardTooltip = true };
+        _trayIcon.MessageWindow.MouseEventReceived += (_, e) =>
         {
-            _icon = new Icon(Path.Combine(AppContext.BaseDirectory, "Assets/Icons/TrayIcon.ico"));
-            _trayIcon = new TrayIcon { Icon = _icon.Handle, ToolTip = window.Title, UseStandardTooltip = true };
-            _trayIcon.MessageWindow.MouseEventReceived += (_, e) =>
+            if (e.MouseEvent == MouseEvent.IconLeftMouseUp)
             {
-                if (e.MouseEvent == MouseEvent.IconLeftMouseUp)
-                {
-                    _window.RestoreFromTray();
-                }
-            };
-            _trayIcon.Create();
-            AppDomain.CurrentDomain.ProcessExit += (_, _) => _trayIcon.Dispose();
-            Logger.I("[TrayService] Created for the main window");
-        }
-        catch (Exception ex)
-        {
-            Logger.E($"[TrayService] Failed to create the tray icon: {ex.Message}");
-        }
+                _window.RestoreFromTray();
+            }
+        };
+        _trayIcon.Create();
+        AppDomain.CurrentDomain.ProcessExit += (_, _) => _trayIcon.Dispose();
+        Logger.I("[TrayService] Created for the main window");
     }
 }
