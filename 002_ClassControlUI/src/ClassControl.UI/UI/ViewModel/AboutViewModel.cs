@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
-using ClassControl.Common;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Enums;
 using ClassControl.Provider;
 using ClassControl.UI.View.Onboarding;
+using ClassControl.UI.View.Settings;
 using Microsoft.UI.Xaml.Controls;
 using Samsung.OneUI.WinUI.Controls;
 using Windows.ApplicationModel;
@@ -38,11 +38,7 @@ public class AboutViewModel : INotifyPropertyChanged, IDisposable
 
     public void OpenOpenSourceLicense() => _navigationViewModel.NavigateTo(NavigationState.OpenSourceLicense);
 
-    public void OpenPrivacyPolicy()
-    {
-        // The first commit names no privacy-policy document or address.
-        Logger.W("[AboutViewModel] No privacy policy address is configured");
-    }
+    public void OpenPrivacyPolicy() => _ = SettingsPage.OpenPrivacyPolicy();
 
     /// <summary>
     /// 서버 환경(Prod/Dev)을 고르는 다이얼로그 (테스트/디버그용): the Onboarding page's environment selector

@@ -12,6 +12,7 @@ using CommunityToolkit.WinUI;
 using Samsung.OneUI.WinUI.Controls;
 
 using ClassControl.Common;
+using ClassControl.Domain.Enums;
 using ClassControl.UI.CommonUtils;
 using ClassControl.UI.ViewModel;
 using ClassControl.CommonUtils.Helpers;
@@ -163,6 +164,10 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
                     {
                         await OpenPrivacyPolicy().ConfigureAwait(true);
                     }
+                    else if (index == 1)
+                    {
+                        _navigationViewModel.NavigateTo(NavigationState.STATE_NAV_ABOUT_US);
+                    }
                 }
             }
         }
@@ -172,7 +177,7 @@ public sealed partial class SettingsPage : Page, INotifyPropertyChanged
         }
     }
 
-    private async Task OpenPrivacyPolicy()
+    internal static async Task OpenPrivacyPolicy()
     {
         try
         {
