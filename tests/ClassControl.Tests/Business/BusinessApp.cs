@@ -23,29 +23,31 @@ namespace ClassControl.Tests.Business;
 public sealed class BusinessApp : IDisposable
 {
     private static readonly TimeSpan Wait = TimeSpan.FromSeconds(15);
-    private readonly TempDataFolder _data = new();
+    private readonly TempDataFolder _data;
+    private readonly ServiceProvider? _own;
     private readonly InteractionFixture _server;
-    public ServiceProvider Services { get; }
-    public RecordingDouble Ui { get; }
+    public IServiceProvider Services { get; }
+    public RecordingDouble Ui => (RecordingDouble)(object)Services.GetRequiredService<IToastService>();
     public IRepository Repo => Services.GetRequiredService<IRepository>();
     public string UserId => Repo.GetCurrentUser()!.Id!;
 
     public BusinessApp(InteractionFixture server)
     {
         _server = server;
-        var toast = DispatchProxy.Create<IToastService, RecordingDouble>();
-        Ui = (RecordingDouble)(object)toast;
-        Services = new ServiceCollection()
+        _data = new TempDataFolder();
+        Services = _own = RecordingDouble.AddUiDoubles(new ServiceCollection()
             .AddDatabaseRepository()
             .AddInteractionServices()
-            .AddBusinessServices()
-            .AddSingleton(toast)
-            .AddSingleton(Ui.As<INetworkDialogService>())
-            .AddSingleton(Ui.As<ILockScreenWindowService>())
-            .AddSingleton(Ui.As<IWindowRestoreService>())
-            .AddSingleton(Ui.As<IInAppNotificationService>())
-            .AddSingleton(Ui.As<IDispactcherQueue>())
+            .AddBusinessServices())
             .BuildServiceProvider();
+    }
+
+    /// <summary>Over services that outlive this object (the UI's, UiServices), with their data folder (kept).</summary>
+    public BusinessApp(InteractionFixture server, IServiceProvider services, string dataFolder)
+    {
+        _server = server;
+        _data = new TempDataFolder(dataFolder);
+        Services = services;
     }
 
     /// <summary>Signs a new student in and starts the device-control event handling, as MainWindow does.</summary>
@@ -117,7 +119,7 @@ public sealed class BusinessApp : IDisposable
 
     public void Dispose()
     {
-        Services.Dispose();
+        _own?.Dispose();
         _data.Dispose();
     }
 }
@@ -130,6 +132,20 @@ public class RecordingDouble : DispatchProxy
 {
     private readonly List<(string Name, object?[] Args)> _calls = new();
     private RecordingDouble? _root;
+
+    /// <summary>Registers the doubles (the last registration wins), all recording into the toast's (IToastService).</summary>
+    public static IServiceCollection AddUiDoubles(IServiceCollection services)
+    {
+        var toast = DispatchProxy.Create<IToastService, RecordingDouble>();
+        var ui = (RecordingDouble)(object)toast;
+        return services
+            .AddSingleton(toast)
+            .AddSingleton(ui.As<INetworkDialogService>())
+            .AddSingleton(ui.As<ILockScreenWindowService>())
+            .AddSingleton(ui.As<IWindowRestoreService>())
+            .AddSingleton(ui.As<IInAppNotificationService>())
+            .AddSingleton(ui.As<IDispactcherQueue>());
+    }
 
     public T As<T>() where T : class
     {

@@ -1,3 +1,5 @@
+using System.Collections.Concurrent;
+using System.Diagnostics;
 using System.Text.Json.Nodes;
 using ClassControl.Domain.Contracts.Control;
 using ClassControl.Domain.Contracts.Livekit;
@@ -224,6 +226,21 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
     }
 
     [Fact]
+    public async Task UnknownEventKey_IsIgnoredWithoutAnError_TheSocketIsStillRead()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+        using var log = new LogLines();
+
+        await app.SendAsync("NOT_A_KEY_YET", "x", operationId: "op-unknown");
+        await app.SendAndAckAsync("MUTE", "ON"); // handled after the unknown key
+
+        Assert.True(app.Repo.GetDeviceControlClassData().IsAudioMuted);
+        Assert.Contains(log.Lines, l => l.Contains("No use case for NOT_A_KEY_YET"));
+        Assert.DoesNotContain(log.Lines, l => l.Contains("[E]") && l.Contains("DeviceControlEventService"));
+        Assert.DoesNotContain(await app.SentAsync(), m => (string?)m["operationId"] == "op-unknown"); // nothing ran: no ACK
+    }
+
+    [Fact]
     public async Task UserData_IsFetchedByIdAndKept()
     {
         using var app = await BusinessApp.StartAsync(server);
@@ -232,5 +249,25 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
 
         Assert.Equal("STUDENT", user?.UserRole);
         Assert.Same(user, app.Repo.GetUserDetailById(app.UserId));
+    }
+}
+
+/// <summary>The Logger's lines while this lives: Logger writes each line to the debug output, which the trace listeners get.</summary>
+file sealed class LogLines : TraceListener
+{
+    private readonly ConcurrentQueue<string> _lines = new();
+
+    public LogLines() => Trace.Listeners.Add(this);
+
+    public List<string> Lines => _lines.ToList();
+
+    public override void Write(string? message) => _lines.Enqueue(message ?? "");
+
+    public override void WriteLine(string? message) => _lines.Enqueue(message ?? "");
+
+    protected override void Dispose(bool disposing)
+    {
+        Trace.Listeners.Remove(this);
+        base.Dispose(disposing);
     }
 }

@@ -53,26 +53,24 @@ public class HttpTasksTests(InteractionFixture server) : IClassFixture<Interacti
     }
 
     [Fact]
-    public async Task ExpiredAccessToken_IsRefreshed_ARevokedRefreshTokenSignsOut()
+    public async Task ExpiredAccessToken_IsRenewedOnceForTheCallsItFailed_ARefusedRefreshSignsOut()
     {
         var (tasks, repo, _) = await server.SignInAsync("lee@school.test");
         var oldToken = repo.GetUserInfo().AccessToken;
         await server.TeacherAsync("/tokens/expire");
-        Assert.Equal(HttpStatusCode.Unauthorized, (await tasks.GetHttpTask(HttpTaskType.Room).Execute()).StatusCode);
 
-        var refresh = new RefreshTokenTask(repo);
-        Assert.True((await refresh.Execute()).IsSuccess);
+        // refused together, renewed once: the server takes a refresh token back when it answers it
+        var rooms = await Task.WhenAll(Enumerable.Range(0, 3).Select(_ => tasks.GetHttpTask(HttpTaskType.Room).Execute()));
+        Assert.All(rooms, room => Assert.True(room.IsSuccess));
         Assert.NotEqual(oldToken, repo.GetUserInfo().AccessToken);
-        Assert.True((await tasks.GetHttpTask(HttpTaskType.Room).Execute()).IsSuccess);
 
+        // signed out on the server: the refresh token is refused too, and the program signs out
         Assert.True((await tasks.GetHttpTask(HttpTaskType.Logout).Execute()).IsSuccess);
-        Assert.Equal(HttpStatusCode.Unauthorized, (await tasks.GetHttpTask(HttpTaskType.Room).Execute()).StatusCode);
         repo.NavigateTo(NavigationState.StudentHome);
-        var refused = await refresh.Execute();
-        Assert.True(refresh.HandleRefreshErrorCase(refused));
+        Assert.Equal(HttpStatusCode.Unauthorized, (await tasks.GetHttpTask(HttpTaskType.Room).Execute()).StatusCode);
         Assert.Null(repo.GetUserInfo());
         Assert.Equal(NavigationState.Login, repo.GetCurrentState());
-        Assert.False(refresh.HandleRefreshErrorCase(new(HttpStatusCode.InternalServerError, null, "down")));
+        Assert.False(new RefreshTokenTask(repo).HandleRefreshErrorCase(new(HttpStatusCode.InternalServerError, null, "down")));
     }
 
     [Fact]

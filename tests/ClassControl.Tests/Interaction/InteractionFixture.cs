@@ -51,7 +51,12 @@ public sealed class InteractionFixture : IAsyncLifetime
     public async Task<(string Code, string State)> AuthorizeAsync(IServiceProvider app, string student)
     {
         var response = await app.GetRequiredService<IHttpTaskFactory>().GetHttpTask(HttpTaskType.GetAuthUrl).Execute();
-        var url = JsonSerializer.Deserialize<AuthUrlResponse>(response.Data!)!.AuthorizationUrl;
+        return await SignInPageAsync(JsonSerializer.Deserialize<AuthUrlResponse>(response.Data!)!.AuthorizationUrl, student);
+    }
+
+    /// <summary>The login page's web view: opens the auth URL, takes code and state from the redirect.</summary>
+    public async Task<(string Code, string State)> SignInPageAsync(string url, string student)
+    {
         var redirect = await _browser.GetAsync($"{url}&login_hint={student}");
         var query = HttpUtility.ParseQueryString(redirect.Headers.Location!.Query);
         return (query["code"]!, query["state"]!);
@@ -81,16 +86,24 @@ public sealed class InteractionFixture : IAsyncLifetime
     }
 }
 
-/// <summary>A fresh data folder (CLASSCONTROL_DATA_DIR) for one test.</summary>
+/// <summary>The data folder (CLASSCONTROL_DATA_DIR) for one test: a fresh one, deleted after, or the given one, kept.</summary>
 public sealed class TempDataFolder : IDisposable
 {
-    private readonly string _path = Directory.CreateTempSubdirectory("classcontrol-it-").FullName;
+    private readonly string _path;
+    private readonly bool _keep;
 
-    public TempDataFolder() => Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", _path);
+    public TempDataFolder() : this(Directory.CreateTempSubdirectory("classcontrol-it-").FullName, keep: false) { }
+
+    public TempDataFolder(string path, bool keep = true)
+    {
+        (_path, _keep) = (path, keep);
+        Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", _path);
+    }
 
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", null);
+        if (_keep) return;
         try { Directory.Delete(_path, true); } catch (IOException) { /* the stores keep their files open on Windows */ }
     }
 }

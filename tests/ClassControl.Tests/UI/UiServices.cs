@@ -1,32 +1,34 @@
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using ClassControl.Domain.Contracts.Dispatcher;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Domain.Models;
+using ClassControl.Tests.Business;
 using Microsoft.Extensions.DependencyInjection;
 
 namespace ClassControl.Tests.UI;
 
 /// <summary>
 /// The services as App.InitializeServices wires them, handed once to the UI's static Provider.ServiceProvider
-/// (it takes the first provider only). The UI thread is a double that runs the work at once; SQLite lives in
-/// a temp folder with a signed-in student.
+/// (it takes the first provider only). The UI services whose real classes need WinUI are recording doubles that
+/// run dispatched work at once; SQLite lives in a temp folder (DataFolder) with a signed-in student.
 /// </summary>
 internal static class UiServices
 {
-    private static readonly Lazy<IRepository> _repository = new(Build);
+    private static readonly Lazy<IServiceProvider> _services = new(Build);
 
-    public static IRepository Repository => _repository.Value;
+    public static IServiceProvider Services => _services.Value;
 
-    private static IRepository Build()
+    public static IRepository Repository => Services.GetRequiredService<IRepository>();
+
+    /// <summary>These services' data folder, kept for the whole run: a test that signs another student in sets it (TempDataFolder).</summary>
+    public static string DataFolder { get; } = Directory.CreateTempSubdirectory("classcontrol-ui-").FullName;
+
+    private static IServiceProvider Build()
     {
-        var dataDir = Directory.CreateTempSubdirectory("classcontrol-ui-").FullName;
-        Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", dataDir);
+        Environment.SetEnvironmentVariable("CLASSCONTROL_DATA_DIR", DataFolder);
         try
         {
-            var services = AppServices();
-            services.AddSingleton<IDispactcherQueue, ImmediateDispatcher>(); // the last registration wins
-            Provider.ServiceProvider.InitializeServiceProvider(services.BuildServiceProvider());
+            Provider.ServiceProvider.InitializeServiceProvider(RecordingDouble.AddUiDoubles(AppServices()).BuildServiceProvider());
 
             var repository = Provider.ServiceProvider.Repository;
             var user = new UserInfo
@@ -38,7 +40,7 @@ internal static class UiServices
             };
             repository.ReinitializeDatabaseForUser(user);
             repository.SetUserInfo(user);
-            return repository;
+            return Provider.ServiceProvider.Instance;
         }
         finally
         {
@@ -57,12 +59,5 @@ internal static class UiServices
         foreach (var step in new[] { "InitializeDatabaseAndInteractionServices", "InitializeBusinessServices" })
             typeof(App).GetMethod(step, BindingFlags.Instance | BindingFlags.NonPublic)!.Invoke(app, [services]);
         return services;
-    }
-
-    private sealed class ImmediateDispatcher : IDispactcherQueue
-    {
-        public bool IsUIThread => true;
-        public void DispatchToUIThread(Action action) => action();
-        public bool TryDispatchToUIThread(Action action) { action(); return true; }
     }
 }

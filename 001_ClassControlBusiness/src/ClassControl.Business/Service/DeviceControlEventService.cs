@@ -80,7 +80,8 @@ namespace ClassControl.Business.Service
 
                 var payload = controlEvent.Payload;
                 Logger.I($"[DeviceControlEventService] {controlEvent.EventTypeString} {payload.EventTypeKeyString} class {Logger.MaskId(payload.ClassId)}");
-                var output = await RunUseCaseAsync(payload);
+                var run = RunUseCaseAsync(payload);
+                var output = run == null ? null : await run; // null: no use case for this key, nothing to acknowledge
                 if (output == null) return;
 
                 if (!output.IsSuccess)

@@ -291,13 +291,10 @@ namespace ClassControl.Interaction
         /// </summary>
         public async Task<bool> RefreshAccessToken()
         {
-            var refreshTokenTask = new RefreshTokenTask(_repository);
-            var response = await refreshTokenTask.Execute();
-            Logger.I($"[WebSocketService] refresh token response {response.StatusCode} {response.IsSuccess}");
+            // shared with the HTTP tasks: callers refused the same token wait for one refresh (the refresh token is used up)
+            if (await RefreshTokenTask.RenewAsync(_repository, _authToken)) return true;
 
-            if (response.IsSuccess) return true;
-
-            bool isDisconnect = refreshTokenTask.HandleRefreshErrorCase(response);
+            bool isDisconnect = string.IsNullOrEmpty(_repository.GetAuthToken()); // the refresh was refused: signed out
             if (isDisconnect)
             {
                 Logger.E($"[WebSocketService] error handled set attempts to max to reset");

@@ -152,6 +152,7 @@ public sealed partial class MainWindow : WindowEx
         ServiceProvider.Repository.ClearHistoryAndNavigateTo(NavigationState.STATE_NAV_STUDENT_HOME);
 
         ServiceProvider.DeviceControlEventService.InitializeAsync();
+        _ = ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.RegisterDevice).Execute(); // push: as after a sign-in
 
         ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.UpdateAdminActivityAsync).Execute();
     }

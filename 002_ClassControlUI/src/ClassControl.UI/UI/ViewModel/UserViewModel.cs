@@ -211,6 +211,9 @@ namespace ClassControl.UI.ViewModel
                         {
                             await ServiceProvider.WebSocketService.ConnectAsync(false);
                         }
+                        // the teacher's commands and push, as at a start with a saved sign-in
+                        ServiceProvider.DeviceControlEventService.InitializeAsync();
+                        _ = ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.RegisterDevice).Execute();
                         
                         // check room info exist for case when app close suddenly.
                         ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.CheckRoomInfoOnAppStart).Execute();
@@ -304,6 +307,9 @@ namespace ClassControl.UI.ViewModel
                         {
                             await ServiceProvider.WebSocketService.ConnectAsync(false);
                         }
+                        // the teacher's commands and push, as at a start with a saved sign-in
+                        ServiceProvider.DeviceControlEventService.InitializeAsync();
+                        _ = ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.RegisterDevice).Execute();
                         // check room info exist for case when app close suddenly.
                         ServiceProvider.HttpUseCaseFactory.GetHttpUseCase(HttpUseCaseType.CheckRoomInfoOnAppStart).Execute();
                     }

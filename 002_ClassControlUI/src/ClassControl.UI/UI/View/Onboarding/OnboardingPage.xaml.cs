@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Threading;
 using ClassControl.Common;
 using ClassControl.Domain.Enums;
-using ClassControl.Domain.Enums.Http;
 using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Interaction.Constants;
 using Microsoft.UI.Xaml;
@@ -80,10 +79,8 @@ public sealed partial class OnboardingPage : Microsoft.UI.Xaml.Controls.Page, ID
         try
         {
             // Clear navigation history and navigate to login page
+            // the device is registered for push once a student signs in (UserViewModel, MainWindow's auto-login)
             _navigationViewModel.ClearHistoryAndNavigateTo(NavigationState.Login);
-            ServiceProvider.HttpUseCaseFactory
-              .GetHttpUseCase(HttpUseCaseType.Invoke)
-              .Execute();
             ServiceProvider.DeviceControlEventService.InitializeAsync();
         }
         catch (Exception ex)

@@ -18,6 +18,39 @@ namespace ClassControl.Interaction.Http.Tasks;
 /// </summary>
 public class RefreshTokenTask(IRepository repository) : HttpTask(repository)
 {
+    // The server takes a refresh token back when it issues the next one: one refresh at a time.
+    private static readonly SemaphoreSlim _renewing = new(1, 1);
+
+    /// <summary>
+    /// Renews the access token the server refused (refusedToken) once, for every caller it refused: a caller that
+    /// waited for another's refresh gets that refresh's token. A refused refresh signs out (HandleRefreshErrorCase).
+    /// Returns true when a new access token is stored.
+    /// </summary>
+    public static async Task<bool> RenewAsync(IRepository repository, string? refusedToken)
+    {
+        await _renewing.WaitAsync();
+        try
+        {
+            var current = repository.GetAuthToken();
+            if (current != refusedToken) return !string.IsNullOrEmpty(current); // renewed meanwhile, or signed out
+
+            var task = new RefreshTokenTask(repository);
+            var response = await task.Execute();
+            Logger.I($"[RefreshTokenTask] refresh response {(int)response.StatusCode}");
+            if (!response.IsSuccess)
+            {
+                task.HandleRefreshErrorCase(response);
+                return false;
+            }
+            var renewed = repository.GetAuthToken();
+            return !string.IsNullOrEmpty(renewed) && renewed != refusedToken;
+        }
+        finally
+        {
+            _renewing.Release();
+        }
+    }
+
     protected override HttpRequest CreateRequest()
     {
         var refreshToken = _repository.GetUserInfo()?.RefreshToken ?? "";
