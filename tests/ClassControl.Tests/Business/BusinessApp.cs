@@ -61,6 +61,14 @@ public sealed class BusinessApp : IDisposable
         return app;
     }
 
+    /// <summary>The state a WNS channel leaves on Windows (WNS can't be reached here).</summary>
+    public void SetWnsChannel(string uri)
+    {
+        var wns = Services.GetRequiredService<IWnsNotificationService>();
+        typeof(WnsNotificationService).GetProperty(nameof(wns.ChannelUri))!.SetValue(wns, uri);
+        typeof(WnsNotificationService).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(wns, true);
+    }
+
     /// <summary>The teacher's side sends a device-control event to this student.</summary>
     public Task SendAsync(string eventTypeKey, string? value = null, string classId = "", string? operationId = null, string senderId = "teacher-1", string? data = null) =>
         SendRawAsync(new JsonObject

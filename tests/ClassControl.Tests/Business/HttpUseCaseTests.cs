@@ -1,5 +1,4 @@
 using System.Net;
-using System.Reflection;
 using System.Text.Json.Nodes;
 using ClassControl.Business.Helpers;
 using ClassControl.Domain.Contracts.Control;
@@ -8,7 +7,6 @@ using ClassControl.Domain.Enums.Http;
 using ClassControl.Domain.Models;
 using ClassControl.Domain.Models.Http;
 using ClassControl.Domain.Models.Http.Request;
-using ClassControl.Interaction;
 using ClassControl.Tests.External;
 using ClassControl.Tests.Interaction;
 using Microsoft.Extensions.DependencyInjection;
@@ -46,10 +44,7 @@ public class HttpUseCaseTests(InteractionFixture server) : IClassFixture<Interac
         Assert.False((await Run(app, HttpUseCaseType.RegisterDevice)).IsSuccess);
         Assert.Null(await DeviceAsync(app.UserId));
 
-        // the state a WNS channel leaves on Windows
-        var wns = app.Services.GetRequiredService<IWnsNotificationService>();
-        typeof(WnsNotificationService).GetProperty(nameof(wns.ChannelUri))!.SetValue(wns, "https://wns.test/channel/7");
-        typeof(WnsNotificationService).GetField("_isInitialized", BindingFlags.NonPublic | BindingFlags.Instance)!.SetValue(wns, true);
+        app.SetWnsChannel("https://wns.test/channel/7");
         Assert.True((await Run(app, HttpUseCaseType.RegisterDevice)).IsSuccess);
         var device = await DeviceAsync(app.UserId);
         Assert.Equal(("https://wns.test/channel/7", DeviceIdHelper.GetDeviceId(), "WINDOWS"),
