@@ -3,7 +3,8 @@ using ClassControl.Domain.Contracts.Application;
 namespace ClassControl.Business.Service
 {
     /// <summary>
-    /// Periodic timer: raises Tick every interval (on a thread-pool thread) between Start and Stop.
+    /// Periodic timer: raises Tick every interval between Start and Stop, through the SynchronizationContext
+    /// current at Start (the UI thread that started it), or on a thread-pool thread where there is none.
     /// </summary>
     public class TimerService : ITimerService
     {
@@ -25,7 +26,14 @@ namespace ClassControl.Business.Service
         public void Start(TimeSpan interval)
         {
             Stop();
-            _timer = new System.Threading.Timer(_ => Tick?.Invoke(this, EventArgs.Empty), null, interval, interval);
+            var context = System.Threading.SynchronizationContext.Current;
+            _timer = new System.Threading.Timer(_ =>
+            {
+                if (context == null)
+                    Tick?.Invoke(this, EventArgs.Empty);
+                else
+                    context.Post(__ => Tick?.Invoke(this, EventArgs.Empty), null);
+            }, null, interval, interval);
         }
 
         /// <summary>

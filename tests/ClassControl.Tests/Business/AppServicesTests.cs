@@ -53,4 +53,34 @@ public class AppServicesTests(InteractionFixture server) : IClassFixture<Interac
             Assert.True(ticks[0] > ticks[^1]);
         }
     }
+
+    [Fact]
+    public async Task CountdownTimer_TicksThroughTheContextThatStartedIt()
+    {
+        using var app = new BusinessApp(server);
+        using var timer = app.Services.GetRequiredService<ITimerServiceFactory>()
+            .CreateCountdownTimer(DateTime.UtcNow, TimeSpan.FromMinutes(1), TimeSpan.FromMilliseconds(50));
+        var tick = new TaskCompletionSource<bool>();
+        timer.TimerTick += (_, _) => tick.TrySetResult(PostingContext.Running);
+
+        var previous = SynchronizationContext.Current;
+        SynchronizationContext.SetSynchronizationContext(new PostingContext()); // as WinUI's UI thread has
+        try { timer.Start(); }
+        finally { SynchronizationContext.SetSynchronizationContext(previous); }
+
+        Assert.True(await tick.Task.WaitAsync(TimeSpan.FromSeconds(10)));
+    }
+
+    /// <summary>Runs what is posted to it on the pool, marking that thread while it runs.</summary>
+    private sealed class PostingContext : SynchronizationContext
+    {
+        [ThreadStatic] public static bool Running;
+
+        public override void Post(SendOrPostCallback d, object? state) => ThreadPool.QueueUserWorkItem(_ =>
+        {
+            Running = true;
+            try { d(state); }
+            finally { Running = false; }
+        });
+    }
 }
