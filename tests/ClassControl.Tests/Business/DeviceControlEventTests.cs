@@ -44,6 +44,7 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
             Assert.Equal(teacher, (string?)sent["receiverIds"]![0]);
             Assert.Equal(id, (string?)sent["classId"]);
         }
+        Assert.Equal("1", (string?)(await app.SentOneAsync(m => (string?)m["eventTypeKey"] == "BATTERY"))["eventTypeValue"]); // no battery: not critical
 
         await app.SendAndAckAsync(endKey, endValue, id, teacher);
 

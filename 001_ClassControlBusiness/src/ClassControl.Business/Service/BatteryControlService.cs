@@ -226,6 +226,7 @@ public class BatteryControlService : IBatteryControlService
     /// </summary>
     private int CalculateBatteryStage(int percentage)
     {
+        if (percentage < 0) return 1;
         if (percentage >= 67) return 1;
         if (percentage >= 34) return 2;
         if (percentage >= 10) return 3;
