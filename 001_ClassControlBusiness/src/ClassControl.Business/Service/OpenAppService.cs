@@ -515,12 +515,12 @@ namespace ClassControl.Business.Service
                             if (pfn.Equals(openAppPackageId, StringComparison.OrdinalIgnoreCase))
                             {
                                 Logger.I($"[GetRunningAppHandleAsync] UWP PFN match: {pfn} == {openAppPackageId} (PID: {proc.Id})", nameof(GetRunningAppHandleAsync), "Service\\OpenAppService.cs", 558);
-                                StartProcess(proc.Id, openAppPackageId);
                                 var windowHandle = proc.MainWindowHandle;
                                 if (windowHandle != IntPtr.Zero)
                                 {
                                     Logger.I($"[GetRunningAppHandleAsync] Found UWP main window handle: {windowHandle} (0x{windowHandle.ToInt64():X8}) for PID {proc.Id}", nameof(GetRunningAppHandleAsync), "Service\\OpenAppService.cs", 566);
                                     StoreOpenedApp(openAppPackageId, windowHandle, proc.Id);
+                                    StartProcess(proc.Id, openAppPackageId);
                                     return windowHandle;
                                 }
                                 else
@@ -531,6 +531,7 @@ namespace ClassControl.Business.Service
                                     {
                                         Logger.I($"[GetRunningAppHandleAsync] Found UWP window via enumeration: {enumeratedHandle} (0x{enumeratedHandle.ToInt64():X8}) for PID {proc.Id}", nameof(GetRunningAppHandleAsync), "Service\\OpenAppService.cs", 578);
                                         StoreOpenedApp(openAppPackageId, enumeratedHandle, proc.Id);
+                                        StartProcess(proc.Id, openAppPackageId);
                                         return enumeratedHandle;
                                     }
                                     else
@@ -552,7 +553,7 @@ namespace ClassControl.Business.Service
 
                         // Win32: case-insensitive, space-insensitive substring match on MainWindowTitle
                         string cleanedTitle = CleanString(proc.MainWindowTitle);
-                        if (cleanedTitle.Contains(cleanedTarget, StringComparison.OrdinalIgnoreCase))
+                        if (cleanedTarget.Length > 0 && cleanedTitle.Contains(cleanedTarget, StringComparison.OrdinalIgnoreCase))
                         {
                             Logger.I($"[GetRunningAppHandleAsync] Win32 title match: '{cleanedTitle}' contains '{cleanedTarget}' (PID: {proc.Id})", nameof(GetRunningAppHandleAsync), "Service\\OpenAppService.cs", 602);
                             if (proc.MainWindowHandle != IntPtr.Zero)
