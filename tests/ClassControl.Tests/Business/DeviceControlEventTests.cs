@@ -56,6 +56,18 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
     }
 
     [Fact]
+    public async Task JoiningAnotherClass_EndsTheFirstWithoutTheTeachersEndOfClassToast()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+        await app.JoinAsync();
+
+        var (second, _) = await app.JoinAsync();
+
+        Assert.Equal(second, app.Repo.GetDeviceControlClassData().classId);
+        Assert.DoesNotContain(app.Ui.Calls, c => c.Name == "ShowToast" && (string?)c.Args[0] == "DREAM_SCLS_BODY_THE_TEACHER_ENDED_THE_CLASS");
+    }
+
+    [Fact]
     public async Task EndOfAnotherClass_IsIgnored()
     {
         using var app = await BusinessApp.StartAsync(server);

@@ -11,11 +11,11 @@ namespace ClassControl.Business.UseCase.EventUseCase
         {
             if (runOnSeprateThread)
             {
-                return await Task.Run(() => ExecuteEvent(data, true));
+                return await Task.Run(() => ExecuteEvent(data, showUIUpdate));
             }
             else
             {
-                return await ExecuteEvent(data, false);
+                return await ExecuteEvent(data, showUIUpdate);
             }
         }
 
