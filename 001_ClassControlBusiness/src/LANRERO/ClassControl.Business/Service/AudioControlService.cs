@@ -285,6 +285,11 @@ namespace ClassControl.Business.Service
 
                 try
                 {
+                    // 하드웨어 변경 등을 반영하기 위해 기본 장치를 다시 조회
+                    _defaultDevice?.Dispose();
+                    _defaultDevice = null;
+                    InitializeAudioDevice();
+
                     if (_defaultDevice == null)
                         return;
 
