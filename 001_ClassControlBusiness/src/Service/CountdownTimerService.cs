@@ -137,6 +137,7 @@ namespace ClassControl.Business.Service
                 return;
             }
 
+            _stopwatch.Start();
             Start(_updateInterval);
         }
 
@@ -148,7 +149,7 @@ namespace ClassControl.Business.Service
             Stop();
             // Zero the initial elapsed (no server correction on reset)
             _initialElapsed = TimeSpan.Zero;
-            _stopwatch.Restart();
+            _stopwatch.Reset();
             _timeRemaining = _duration;
         }
 
@@ -199,6 +200,14 @@ namespace ClassControl.Business.Service
             if (serverUtcNow.HasValue)
             {
                 _initialElapsed = serverUtcNow.Value - newStartTimeUtc;
+                if (_initialElapsed < TimeSpan.Zero)
+                    _initialElapsed = TimeSpan.Zero;
+                _stopwatch.Restart();
+            }
+            else
+            {
+                // Local UTC fallback when no server time is provided
+                _initialElapsed = DateTime.UtcNow - newStartTimeUtc;
                 if (_initialElapsed < TimeSpan.Zero)
                     _initialElapsed = TimeSpan.Zero;
                 _stopwatch.Restart();
