@@ -38,9 +38,9 @@ public class LockScreenUseCase : BaseNativeUseCase<NativeUseCaseCommonInput, Nat
     {
         try
         {
-            await Task.Run(() => LockScreen(data.WindowHandle, data.data));
+            var locked = await Task.Run(() => LockScreen(data.WindowHandle, data.data));
             
-            return new NativeUseCaseOutput(true);
+            return new NativeUseCaseOutput(locked);
         }
         catch (Exception ex)
         {
