@@ -138,6 +138,23 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
     }
 
     [Fact]
+    public async Task FocusOnAnotherApp_ThatDoesNotOpen_LiftsFocus()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+        var (id, teacher) = await app.JoinAsync();
+        var data = app.Repo.GetDeviceControlClassData();
+        data.FocusMode = new() { App = "CHROME" };
+        app.Repo.SetDeviceControlClassData(data);
+        app.Repo.SetIsFocusEnable(ControlState.ACTIVE);
+
+        await app.SendAndAckAsync("FOCUS", """{"app":"NO SUCH APP","url":""}""", id, teacher);
+
+        data = app.Repo.GetDeviceControlClassData();
+        Assert.Equal(ControlState.OFF, data.IsFocusActive);
+        Assert.NotEqual("NO SUCH APP", data.FocusMode!.App);
+    }
+
+    [Fact]
     public async Task OpenUrl_ShowsTheWebPage_CloseUrlNeedsTheNativeRestore()
     {
         using var app = await BusinessApp.StartAsync(server);

@@ -164,7 +164,13 @@ namespace ClassControl.Business.UseCase.HttpUseCase
                             {
                                 // Different app focus while already focused - unfocus and then focus to new app
                                 Logger.I("[HandleFocusEvent] ACTIVE -> switch app: removing old focus lock, applying new focus lock");
-                                await RemoveFocusLock(focusEvent); // remove old app
+                                var closeResult = await RemoveFocusLock(focusEvent); // remove old app
+                                if (!closeResult.IsSuccess)
+                                {
+                                    Logger.E("[HandleFocusEvent] Failed to close old focus app : " + closeResult.ErrorMessage);
+                                    irepository.SetIsFocusEnable(ControlState.ACTIVE); // Revert to ACTIVE on failure
+                                    return closeResult;
+                                }
                                 if (controlDatas.FocusMode.IsAppData())
                                 {
                                     if (!focusEvent.EventTypeValue.IsAppData())
@@ -176,7 +182,15 @@ namespace ClassControl.Business.UseCase.HttpUseCase
                                         await CreateFocusBackground();
                                 }
 
-                                await ApplyFocusLock(focusEvent); // apply new app
+                                var openResult = await ApplyFocusLock(focusEvent); // apply new app
+                                if (!openResult.IsSuccess)
+                                {
+                                    Logger.E("[HandleFocusEvent] Failed to focus task : " + openResult.ErrorMessage);
+                                    RemoveFocusBlock(focusEvent);
+                                    RemoveFocusBackground();
+                                    irepository.SetIsFocusEnable(ControlState.NOT_ACTIVE);
+                                    return openResult;
+                                }
                                 StartFocusRetryTimer();
                                 irepository.SetIsFocusEnable(ControlState.ACTIVE);
                             }
