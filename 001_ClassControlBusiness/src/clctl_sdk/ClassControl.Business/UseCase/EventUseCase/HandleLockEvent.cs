@@ -99,6 +99,7 @@ namespace ClassControl.Business.UseCase.EventUseCase
                             }
                             if (!await _lockScreenWindowService.ShowLockScreenAsync(LockNavigationState.Lock))
                             {
+                                _repository.SetIsScreenLockEnable(ControlState.NotInitiated);
                                 return new CommonEventOutput(false);
                             }
                             List<Task<NativeUseCaseOutput>> lockTasks = new();
