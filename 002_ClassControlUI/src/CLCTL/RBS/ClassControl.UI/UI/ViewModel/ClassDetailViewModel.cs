@@ -395,7 +395,7 @@ namespace ClassControl.UI.ViewModel
                 {
                     CurrentClass = classroom;
                     ParticipationCode = classroom.ParticipationCode;
-                    ParticipatingStudents = new ObservableCollection<ClassroomStudentViewModel>();
+                    UpdateStudentDisplay();
                     await CheckUserParticipationStatus();
 
                     return true;
