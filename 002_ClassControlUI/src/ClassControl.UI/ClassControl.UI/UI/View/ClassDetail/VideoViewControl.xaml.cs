@@ -30,6 +30,7 @@ public sealed partial class VideoViewControl : UserControl
     /// </summary>
     private static VideoViewControl? _activeInstance = null;
     private static readonly object _activeLock = new();
+    private static VideoViewControl? _pendingInstance = null;
 
     private Win2DVideoRenderer? _win2DRenderer;
     private string? _currentScreenSharerId;
@@ -523,6 +524,7 @@ public sealed partial class VideoViewControl : UserControl
             if (_activeInstance != null && _activeInstance != this)
             {
                 Logger.I("[VideoViewControl] Another instance is active, not subscribing");
+                _pendingInstance = this;
                 return;
             }
 
@@ -559,6 +561,11 @@ public sealed partial class VideoViewControl : UserControl
     {
         lock (_activeLock)
         {
+            if (_pendingInstance == this)
+            {
+                _pendingInstance = null;
+            }
+
             if (!_isSubscribedToFrames)
             {
                 return;
@@ -578,6 +585,13 @@ public sealed partial class VideoViewControl : UserControl
             _win2DRenderer = null;
 
             Logger.I("[VideoViewControl] Unsubscribed from video frames");
+
+            var pending = _pendingInstance;
+            if (_activeInstance == null && pending != null)
+            {
+                _pendingInstance = null;
+                pending.TryBecomeActiveInstance();
+            }
         }
     }
 
