@@ -28,7 +28,7 @@ namespace ClassControl {
 
         [DllImport("ole32.dll", EntryPoint = "CoWaitForMultipleObjects")]
         private static extern uint CoWaitForMultipleObjects(
-            uint dwFlags, uint dwMilliseconds, ulong nHandles,
+            uint dwFlags, uint dwMilliseconds, uint nHandles,
             nint[] pHandles, out uint dwIndex);
 
         [DllImport("user32.dll", EntryPoint = "SetForegroundWindow")]
@@ -239,11 +239,21 @@ namespace ClassControl {
 
             _ = Task.Run(() =>
             {
-                ClassControl.Common.Logger.D("Redirecting activation asynchronously...");
-                keyInstance.RedirectActivationToAsync(args).AsTask().Wait();
+                try
+                {
+                    ClassControl.Common.Logger.D("Redirecting activation asynchronously...");
+                    keyInstance.RedirectActivationToAsync(args).AsTask().Wait();
 
-                ClassControl.Common.Logger.D("Activation redirection completed");
-                SetEvent(redirectEventHandle);
+                    ClassControl.Common.Logger.D("Activation redirection completed");
+                }
+                catch (Exception ex)
+                {
+                    ClassControl.Common.Logger.E("Activation redirection failed: " + ex.Message);
+                }
+                finally
+                {
+                    SetEvent(redirectEventHandle);
+                }
             });
 
             const uint CWMO_DEFAULT = 0;
