@@ -197,6 +197,11 @@ public sealed partial class LoginWithSA : Page
     {
         LoadingPanel.Visibility = Visibility.Collapsed;
         LoginWebView.Visibility = Visibility.Visible;
+        if (!args.IsSuccess)
+        {
+            Logger.E($"[LoginWithSA] Navigation failed {args.WebErrorStatus}");
+            return;
+        }
         LoginWebView.CoreWebView2.NavigationCompleted -= OnNavigationCompleted;
         _state = LoginState.COMPLETED;
     }
