@@ -222,6 +222,7 @@ namespace ClassControl.UI.View.ClassDetail
         {
             try
             {
+                PagedStudents = new ObservableCollection<ClassroomStudentViewModel>();
                 this.InitializeComponent();
                 this.Loaded += ClassmatesControl_Loaded;
             }
