@@ -150,21 +150,22 @@ public class IsLastItemInListViewConverter : IValueConverter
             }
 
             // 昨天
-            var nowLocal = now;
+            var nowLocal = now.ToLocalTime();
             var yesterday = nowLocal.AddDays(-1).Date;
+            var localDateTime = utcDateTime.ToLocalTime();
 
-            if (utcDateTime.Date == yesterday)
+            if (localDateTime.Date == yesterday)
                 return Helpers.ResourceHelper.GetString("DREAM_SCLS_OPT_YESTERDAY");
 
 
             // 超过1天，显示月/日或年/月/日
-            if (utcDateTime.Year == nowLocal.Year)
+            if (localDateTime.Year == nowLocal.Year)
             {
-                return utcDateTime.ToString("MM/dd", System.Globalization.CultureInfo.InvariantCulture);
+                return localDateTime.ToString("MM/dd", System.Globalization.CultureInfo.InvariantCulture);
             }
             else
             {
-                return utcDateTime.ToString("yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
+                return localDateTime.ToString("yy/MM/dd", System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
