@@ -43,16 +43,32 @@ namespace ClassControl.Common.Toast
                 return;
             try
             {
-                await Task.Run(() =>
+                var done = new TaskCompletionSource<bool>();
+                var queue = MainWindow.Current?.DispatcherQueue;
+                if (queue == null || !queue.TryEnqueue(() =>
                 {
-                    SnackBarService.Instance.Show(
-                      message: message,
-                      title: "", // 不显示标题，只显示消息内容
-                      isCloseButtonVisible: false, // 不显示关闭按钮
-                      duration: duration,
-                      targetAppRoot: MainWindow.Current?.Content?.XamlRoot
-                  );
-                });
+                    try
+                    {
+                        SnackBarService.Instance.Show(
+                          message: message,
+                          title: "", // 不显示标题，只显示消息内容
+                          isCloseButtonVisible: false, // 不显示关闭按钮
+                          duration: duration,
+                          targetAppRoot: MainWindow.Current?.Content?.XamlRoot
+                      );
+                    }
+                    catch (Exception)
+                    {
+                    }
+                    finally
+                    {
+                        done.TrySetResult(true);
+                    }
+                }))
+                {
+                    done.TrySetResult(true);
+                }
+                await done.Task;
             }
             catch (Exception)
             {
