@@ -38,6 +38,12 @@ public class OneUIDialog : ContentDialog
         remove => PrimaryButtonClick -= value;
     }
 
+    public event TypedEventHandler<ContentDialog, ContentDialogButtonClickEventArgs> Action2ButtonClick
+    {
+        add => SecondaryButtonClick += value;
+        remove => SecondaryButtonClick -= value;
+    }
+
     public new async Task<OneUIContentDialogResult> ShowAsync()
     {
         var result = await base.ShowAsync();

@@ -960,7 +960,7 @@ public static class DialogHelper
 
             if (action2Handler != null)
             {
-                _currentDialog.Closing += async (s, args) =>
+                _currentDialog.Action2ButtonClick += async (s, args) =>
                 {
                     var shouldClose = await action2Handler.Invoke(_currentDialog, null);
                     if (!shouldClose)
