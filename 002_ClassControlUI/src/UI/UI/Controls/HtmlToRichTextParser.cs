@@ -79,6 +79,8 @@ public static class HtmlToRichTextParser
             {
                 AddTextBeforeTag(html, position, selfClosingTagMatch.Index, paragraph, formatStack, defaultLinkBrush);
                 // 处理自闭合标签（如 <br/>）
+                if (selfClosingTagMatch.Groups[1].Value.Equals("br", StringComparison.OrdinalIgnoreCase))
+                    paragraph.Inlines.Add(new LineBreak());
                 position = selfClosingTagMatch.Index + selfClosingTagMatch.Length;
             }
             else
