@@ -16,7 +16,7 @@ namespace ClassControl.UI.View
         /// <summary>
         /// Constructor. Subscribes to network connection status changes.
         /// </summary>
-        private BaseNetworkPages()
+        protected BaseNetworkPages()
         {
             ServiceProvider.NetworkControlService.ConnectionStatusChanged += onNetworkConnectionChange;
         }
@@ -29,7 +29,7 @@ namespace ClassControl.UI.View
         {
             if (ServiceProvider.NetworkControlService.IsConnected)
             {
-                Logger.I($"[{this.Parent.ToString()}] internet connected!! ");
+                Logger.I($"[{this.Parent?.ToString()}] internet connected!! ");
                 UpdateUI();
             }
             else
