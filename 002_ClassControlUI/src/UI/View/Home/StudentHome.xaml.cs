@@ -331,6 +331,7 @@ public sealed partial class StudentHome : Page, INotifyPropertyChanged
     {
         if (_dragPopup == null)
         {
+            CloseDragPopup();
             return;
         }
 
@@ -366,7 +367,13 @@ public sealed partial class StudentHome : Page, INotifyPropertyChanged
             _draggedCard.UpdateLayout();
 
             RenderTargetBitmap bitmap = new RenderTargetBitmap();
-            await bitmap.RenderAsync(_draggedCard);
+            ClassCard card = _draggedCard;
+            await bitmap.RenderAsync(card);
+
+            if (_draggedCard != card || !_isDragging || _dragPopup != null)
+            {
+                return;
+            }
 
             Popup popup = new Popup
             {
