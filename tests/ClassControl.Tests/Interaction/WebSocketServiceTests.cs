@@ -24,6 +24,9 @@ public class WebSocketServiceTests(InteractionFixture server) : IClassFixture<In
 
         await server.DeliverAsync(userId, """{"type":"LOCK_SCREEN"}""");
         Assert.Equal("""{"type":"LOCK_SCREEN"}""", await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
+        var notice = $"{{\"text\":\"{new string('가', 2000)}\"}}"; // longer than one 4096-byte read
+        await server.DeliverAsync(userId, notice);
+        Assert.Equal(notice, await socket.MessageReader.ReadAsync().AsTask().WaitAsync(Wait));
 
         Assert.True(await socket.SendMessageAsync("""{"type":"HAND_RAISE"}"""));
         await Until(async () => (await server.TeacherAsync("/events/received", method: HttpMethod.Get)).AsArray()

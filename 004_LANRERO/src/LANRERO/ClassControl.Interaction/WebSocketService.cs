@@ -4,6 +4,7 @@ using ClassControl.Domain.Contracts.Repository;
 using ClassControl.Interaction.Constants;
 using ClassControl.Interaction.Http.Tasks;
 using System.Net;
+using System.IO;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading.Channels;
@@ -154,22 +155,29 @@ namespace ClassControl.Interaction
         private async Task ReceiveMessagesAsync()
         {
             var buffer = new byte[4096];
+            var webSocket = _webSocket;
+            var cancellationTokenSource = _cancellationTokenSource;
+            using var messageStream = new MemoryStream();
 
             try
             {
-                while (_isConnected && _webSocket.State == WebSocketState.Open)
+                while (_isConnected && webSocket.State == WebSocketState.Open)
                 {
-                    var result = await _webSocket.ReceiveAsync(new ArraySegment<byte>(buffer), _cancellationTokenSource.Token);
+                    var result = await webSocket.ReceiveAsync(new ArraySegment<byte>(buffer), cancellationTokenSource.Token);
 
                     if (result.MessageType == WebSocketMessageType.Close)
                     {
-                        await _webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
+                        await webSocket.CloseAsync(WebSocketCloseStatus.NormalClosure, string.Empty, CancellationToken.None);
                         _isConnected = false;
                         OnConnectionClosed?.Invoke(this, EventArgs.Empty);
                         break;
                     }
 
-                    var message = Encoding.UTF8.GetString(buffer, 0, result.Count);
+                    messageStream.Write(buffer, 0, result.Count);
+                    if (!result.EndOfMessage) continue;
+
+                    var message = Encoding.UTF8.GetString(messageStream.GetBuffer(), 0, (int)messageStream.Length);
+                    messageStream.SetLength(0);
                     _messageChannel.Writer.TryWrite(message);
                     Logger.I("[WebSocketService] Message received: " + message);
                     OnMessageReceived?.Invoke(this, message);
@@ -177,7 +185,7 @@ namespace ClassControl.Interaction
             }
             catch (Exception ex)
             {
-                if (!_cancellationTokenSource.Token.IsCancellationRequested)
+                if (!cancellationTokenSource.Token.IsCancellationRequested)
                 {
                     Logger.E("[WebSocketService] receive error: " + ex.Message);
                     _isConnected = false;
