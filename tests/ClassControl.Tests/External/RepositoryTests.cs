@@ -195,8 +195,10 @@ public class RepositoryTests : IDisposable
         Record(repo, RepositoryCallbackType.NavigationState);
         Assert.Equal(NavigationState.Login, repo.GetCurrentState());
         List<object?> States() => _events.Select(e => e.Args.NewValue).Where(v => v is NavigationState).ToList();
+        repo.ReinitializeDatabaseForUser(NewUser("user-1")); // a sign-in
 
         repo.NavigateTo(NavigationState.StudentHome);
+        Assert.Single(_events, e => e.Args.NewValue is NavigationData); // the store's change, reported once
         repo.NavigateTo(NavigationState.WebView, "https://example.org");
         Assert.Equal("https://example.org", repo.GetCurrentStateData());
         repo.NavigateBack();

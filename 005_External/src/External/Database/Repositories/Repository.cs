@@ -53,6 +53,7 @@ public class Repository : IRepository
     private StudentNoticesDataStore? _studentNoticesStore;
     private DeviceControlClassDataStore? _deviceControlClassDataStore;
     private EnvironmentDataStore _environmentStore;
+    private bool _dataStoreHandlersRegistered;
 
     #endregion
 
@@ -733,6 +734,8 @@ public class Repository : IRepository
     /// </summary>
     private void SetupDataStoreEventHandlers()
     {
+        if (_dataStoreHandlersRegistered) return;
+        _dataStoreHandlersRegistered = true;
         // Navigation Store
         _navigationStore.DataChanged += (sender, e) => TriggerCallbacks(RepositoryCallbackType.NavigationState, ConvertEventArgs(e));
 
@@ -825,7 +828,7 @@ public class Repository : IRepository
             // 2. Reinitialize stores and repositories
             InitStoresRepos(dbName);
 
-            // 3. Re-establish event handler for new stores
+            // 3. Ensure event handlers for the global stores are registered (once)
             SetupDataStoreEventHandlers();
 
             Logger.I($"[Repository] Database reinitialized successfully for: {Logger.MaskId(dbName)}");
@@ -990,7 +993,7 @@ public class Repository : IRepository
     {
         _controlClassDataRepository.SetIsFocusEnable(enable);
         TriggerCallbacks(RepositoryCallbackType.DeviceControlClassData,
-            DataChangedEventArgs<object>.Updated("is_screen_lock_enable", null, enable));
+            DataChangedEventArgs<object>.Updated("is_focus_enable", null, enable));
     }
 
     public string GetScreenSharer()
