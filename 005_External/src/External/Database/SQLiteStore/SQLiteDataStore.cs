@@ -110,7 +110,7 @@ namespace Database.SQLiteStore
 
         protected SqliteCommand CreateCommand(string commandText)
         {
-            using var command = _connectionManager.Connection.CreateCommand();
+            var command = _connectionManager.Connection.CreateCommand();
             command.CommandText = commandText;
             return command;
         }
