@@ -44,6 +44,7 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
             Assert.Equal(teacher, (string?)sent["receiverIds"]![0]);
             Assert.Equal(id, (string?)sent["classId"]);
         }
+        Assert.Equal("1", (string?)(await app.SentOneAsync(m => (string?)m["eventTypeKey"] == "BATTERY"))["eventTypeValue"]); // no battery: not critical
 
         await app.SendAndAckAsync(endKey, endValue, id, teacher);
 
@@ -52,6 +53,18 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         Assert.False(app.Services.GetRequiredService<ILiveKitService>().IsLiveKitRoomConnected());
         Assert.Contains(app.Ui.Calls, c => c.Name == "ShowToast" && (string?)c.Args[0] == "DREAM_SCLS_BODY_THE_TEACHER_ENDED_THE_CLASS");
         Assert.Equal(roomRemoved, app.Repo.GetRoomById(id) == null);
+    }
+
+    [Fact]
+    public async Task JoiningAnotherClass_EndsTheFirstWithoutTheTeachersEndOfClassToast()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+        await app.JoinAsync();
+
+        var (second, _) = await app.JoinAsync();
+
+        Assert.Equal(second, app.Repo.GetDeviceControlClassData().classId);
+        Assert.DoesNotContain(app.Ui.Calls, c => c.Name == "ShowToast" && (string?)c.Args[0] == "DREAM_SCLS_BODY_THE_TEACHER_ENDED_THE_CLASS");
     }
 
     [Fact]
@@ -122,6 +135,23 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         Assert.Equal(ControlState.OFF, data.IsFocusActive);
         Assert.False(data.FocusMode!.IsAppData());
         Assert.Equal("CloseLockScreen", app.Ui.Calls.Last(c => c.Name.Contains("LockScreen")).Name); // the focus background
+    }
+
+    [Fact]
+    public async Task FocusOnAnotherApp_ThatDoesNotOpen_LiftsFocus()
+    {
+        using var app = await BusinessApp.StartAsync(server);
+        var (id, teacher) = await app.JoinAsync();
+        var data = app.Repo.GetDeviceControlClassData();
+        data.FocusMode = new() { App = "CHROME" };
+        app.Repo.SetDeviceControlClassData(data);
+        app.Repo.SetIsFocusEnable(ControlState.ACTIVE);
+
+        await app.SendAndAckAsync("FOCUS", """{"app":"NO SUCH APP","url":""}""", id, teacher);
+
+        data = app.Repo.GetDeviceControlClassData();
+        Assert.Equal(ControlState.OFF, data.IsFocusActive);
+        Assert.NotEqual("NO SUCH APP", data.FocusMode!.App);
     }
 
     [Fact]
