@@ -5,13 +5,13 @@ using Xunit;
 namespace ClassControl.Tests.UI;
 
 /// <summary>
-/// The string resources (002_ClassControlUI/Strings/en-US/Resources.resw) and the files under assets/ that the
+/// The string resources (ClassControl.UI/Strings/en-US/Resources.resw) and the files under assets/ that the
 /// 001 and 002 sources name: a key used but missing shows as an empty text (ResourceLoader) on screen.
 /// </summary>
 public class ResourceKeysTests
 {
     private static readonly string Root = FindRoot();
-    private static readonly string UiFolder = Path.Combine(Root, "002_ClassControlUI");
+    private static readonly string UiFolder = Path.Combine(Root, "ClassControl.UI");
 
     private static readonly Dictionary<string, string> Resw = XDocument
         .Load(Path.Combine(UiFolder, "Strings", "en-US", "Resources.resw"))
@@ -93,7 +93,7 @@ public class ResourceKeysTests
     }
 
     private static IEnumerable<(string Path, string Text)> Sources(string pattern) =>
-        new[] { "001_ClassControlBusiness", "002_ClassControlUI" }
+        new[] { "ClassControl.Business", "ClassControl.UI" }
             .SelectMany(d => Directory.EnumerateFiles(Path.Combine(Root, d), pattern, SearchOption.AllDirectories))
             .Where(f => !f.Contains($"{Path.DirectorySeparatorChar}obj{Path.DirectorySeparatorChar}")
                         && !f.Contains($"{Path.DirectorySeparatorChar}bin{Path.DirectorySeparatorChar}"))
