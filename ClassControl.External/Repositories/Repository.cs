@@ -524,7 +524,7 @@ public class Repository : IRepository
         {
             Logger.I($"[Repository] Persisting login user to SQLite store for user: {Logger.MaskId(userInfo.User.Id)}");
             _sqliteLoginStore!.SetCurrentUserData(userInfo);
-            Logger.I($"[Repository] SQLite save (login) - token: {!string.IsNullOrEmpty((string?)userInfo.Tokens?.AccessToken)}, refresh: {!string.IsNullOrEmpty((string?)userInfo.Tokens?.RefreshToken)}, expiration: {(userInfo.Tokens != null ? (TimeSpan?)TimeSpan.FromSeconds(userInfo.Tokens.ExpiresIn) : null)}");
+            Logger.I($"[Repository] SQLite save (login) - token: {!string.IsNullOrEmpty(userInfo.Tokens?.AccessToken)}, refresh: {!string.IsNullOrEmpty(userInfo.Tokens?.RefreshToken)}, expiration: {(userInfo.Tokens != null ? (TimeSpan?)TimeSpan.FromSeconds(userInfo.Tokens.ExpiresIn) : null)}");
         }
 
         TriggerCallbacks(RepositoryCallbackType.UserData,
