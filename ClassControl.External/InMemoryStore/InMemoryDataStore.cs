@@ -63,8 +63,7 @@ namespace Database.InMemoryStore
 
 		protected override bool RemoveDataInternal(string key)
 		{
-			bool removed = _dataStore.TryRemove(key, out _);
-			return removed;
+			return _dataStore.TryRemove(key, out _);
 		}
 
 		protected override void ClearInternal()
