@@ -88,8 +88,7 @@ namespace ClassControl.Interaction.Http.Component
         /// <returns>HttpRequestBuilder instance for method chaining</returns>
         public HttpRequestBuilder JsonObject(object jsonObject)
         {
-            string jsonBody = JsonSerializer.Serialize(jsonObject);
-            _body = jsonBody;
+            _body = JsonSerializer.Serialize(jsonObject);
             if (_headerBuilder == null)
             {
                 _headerBuilder = new HttpHeaderBuilder();
