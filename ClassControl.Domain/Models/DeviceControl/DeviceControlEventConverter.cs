@@ -35,9 +35,9 @@ public class DeviceControlEventConverter : JsonConverter<DeviceControlEvent>
                         break;
                     default:
                         var eventTypeKey = string.Empty;
-                        if(payloadEl.TryGetProperty("eventTypeKey", out var eventTypeValueEl))
+                        if(payloadEl.TryGetProperty("eventTypeKey", out var eventTypeKeyEl))
                         {
-                            eventTypeKey = eventTypeValueEl.GetString() ?? string.Empty;
+                            eventTypeKey = eventTypeKeyEl.GetString() ?? string.Empty;
                         }
 
                         var eventType = DeviceControlEventTypeConverter.FromString(eventTypeKey);
