@@ -480,7 +480,7 @@ namespace ClassControl.UI.ViewModel
                         return;
                     }
                     Common.WindowPolicies.NativeMethods.SetForegroundWindow(hWnd);
-                    Common.WindowPolicies.NativeMethods.ShowWindow(hWnd, 5); // SW_SHOW
+                    Common.WindowPolicies.NativeMethods.ShowWindow(hWnd, Common.WindowPolicies.NativeMethods.SW_SHOW);
                     Logger.I("[ClassDetailViewModel] Window brought to top");
                 }
             }
