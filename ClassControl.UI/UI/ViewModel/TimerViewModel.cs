@@ -211,7 +211,7 @@ namespace ClassControl.UI.ViewModel
             ServiceProvider.DispactcherQueue.DispatchToUIThread(() =>
             {
                 var roomRepo = _repository as IRoomRepository;
-                var updatedClass = roomRepo?.GetRoomById(_currentClassId) as Classroom;
+                var updatedClass = roomRepo?.GetRoomById(_currentClassId);
                 if (updatedClass == null) return;
 
                 // Detect class status change (e.g. Starting → NoClass)
