@@ -49,9 +49,7 @@ public class ClassroomToolsViewModel : INotifyPropertyChanged, IDisposable
 
             var controlClassClassId = controlClassData?.classId;
             var currentClassId = _currentClass.Id.ToString();
-            var result = currentClassId != controlClassClassId;
-
-            return result;
+            return currentClassId != controlClassClassId;
         }
     }
 
