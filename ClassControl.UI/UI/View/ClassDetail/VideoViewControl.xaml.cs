@@ -648,8 +648,7 @@ public sealed partial class VideoViewControl : UserControl
             {
                 if (user.UserRole == "STUDENT")
                 {
-                    string name = user.GetName();
-                    this.TeacherName = name;
+                    this.TeacherName = user.GetName();
                     this.ScreenSharerNameVisibility = Visibility.Visible;
                 }
                 else
