@@ -313,9 +313,7 @@ namespace ClassControl.UI.View.ClassDetail
 
                 ScreenShareState = askState;
 
-                var askToLeaveState = ServiceProvider.Repository.GetAskToLeaveState();
-
-                AskToLeaveState = askToLeaveState;
+                AskToLeaveState = ServiceProvider.Repository.GetAskToLeaveState();
                 // Notify enable/opacity changes
                 OnPropertyChanged(nameof(ScreenShareEnable));
                 OnPropertyChanged(nameof(ScreenShareOpacity));
