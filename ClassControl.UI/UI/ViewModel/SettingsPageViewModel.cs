@@ -447,9 +447,9 @@ public class SettingsPageViewModel : INotifyPropertyChanged, IDisposable
     {
         try
         {
-            var createCommon = ResourceHelper.GetString("DREAM_SCLS_HEADER_SAMSUNG_KNOX_CLASSROOM");
+            var appName = ResourceHelper.GetString("DREAM_SCLS_HEADER_SAMSUNG_KNOX_CLASSROOM");
             var dialogContent = DialogHelper.CreateCommonTextContent(
-                ResourceHelper.GetString("DREAM_SCLS_HEADER_SIGN_OUT_OF_PS_Q_ABB2", createCommon));
+                ResourceHelper.GetString("DREAM_SCLS_HEADER_SIGN_OUT_OF_PS_Q_ABB2", appName));
             var cancelButtonText = _resourceLoader.GetString("DREAM_SCLS_BUTTON_CANCEL_31");
             var signOutButtonText = _resourceLoader.GetString("DREAM_SCLS_BUTTON_SIGN_OUT_13");
             var buttonTexts = new[] { cancelButtonText, signOutButtonText };
