@@ -12,11 +12,11 @@ namespace ClassControl.Business.UseCase.HttpUseCase
 {
     public class AddClassroomEvent : BaseEvent<DeviceControlPayload, CommonEventOutput>
     {
-        private IHttpTaskFactory hc;
+        private IHttpTaskFactory _httpTaskFactory;
 
         public AddClassroomEvent(IHttpTaskFactory httpTaskFactory)
         {
-            hc = httpTaskFactory;
+            _httpTaskFactory = httpTaskFactory;
         }
 
         protected override async Task<CommonEventOutput>ExecuteEvent(DeviceControlPayload data, bool showUIUpdate)
@@ -27,7 +27,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
                 {
                     Logger.I($"[AddClassroomEvent] new class added");
                     var request = new GetRoomByIdTaskRequest() { ClassroomId = classroomAdded.EventTypeValue };
-                    var response = await hc.GetHttpTask(HttpTaskType.GetRoomById).Execute(request);
+                    var response = await _httpTaskFactory.GetHttpTask(HttpTaskType.GetRoomById).Execute(request);
                     Logger.I($"[AddClassroomEvent] new class added response : {response.StatusCode} {response.Error}");
                     return new(response.IsSuccess, response.Error, HttpStatusCode.OK);
                 }
