@@ -15,11 +15,11 @@ namespace ClassControl.Business.UseCase.HttpUseCase
 {
     public class DeleteClassroomEvent : BaseEvent<DeviceControlPayload, CommonEventOutput>
     {
-        private IRepository hd;
+        private IRepository _repository;
 
         public DeleteClassroomEvent(IRepository repository)
         {
-            hd = repository;
+            _repository = repository;
         }
 
         protected override async Task<CommonEventOutput> ExecuteEvent(DeviceControlPayload data, bool showUIUpdate)
@@ -28,17 +28,17 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             {
                 try
                 {
-                    hd.RemoveRoomById(data.ClassId);
+                    _repository.RemoveRoomById(data.ClassId);
 
-                    var navigationState = hd.GetCurrentState();
+                    var navigationState = _repository.GetCurrentState();
                     if(navigationState == NavigationState.JoinedClassControl)
                     {
-                        var roomData = hd.GetCurrentStateData() as Classroom;
+                        var roomData = _repository.GetCurrentStateData() as Classroom;
                         if(roomData != null)
                         {
                             if(roomData.Id.ToString() == classroomDelete.EventTypeValue)
                             {
-                                hd.NavigateBack();
+                                _repository.NavigateBack();
                             }
                         }
                     }
