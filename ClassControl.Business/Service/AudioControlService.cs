@@ -359,11 +359,11 @@ namespace ClassControl.Business.Service
                     }
                 }
 
-                var didNotMuteEntirelyOrEmpty = _endpointControls.Count > 0 ? allMuted : false;
-                if (_isMuted != didNotMuteEntirelyOrEmpty)
+                var allEndpointsMuted = _endpointControls.Count > 0 ? allMuted : false;
+                if (_isMuted != allEndpointsMuted)
                 {
-                    _isMuted = didNotMuteEntirelyOrEmpty;
-                    AudioMuteStateChanged?.Invoke(this, didNotMuteEntirelyOrEmpty);
+                    _isMuted = allEndpointsMuted;
+                    AudioMuteStateChanged?.Invoke(this, allEndpointsMuted);
                 }
             }
         }
