@@ -234,13 +234,13 @@ namespace ClassControl.Business.UseCase.HttpUseCase
                     : new AppInfo { Name = data.EventTypeValue.App };
                 Logger.I($"[HandleFocusEvent] Launching OPEN_APP use case for app: '{appInfo.Name}'");
 
-                var su = await eventUseCaseFactory.GetUseCase<AppInfo>(EventUseCaseType.OPEN_APP)
+                var openAppOutput = await eventUseCaseFactory.GetUseCase<AppInfo>(EventUseCaseType.OPEN_APP)
                     .Execute(appInfo, true, true)
                     .ConfigureAwait(false);
-                if(!su.IsSuccess)
+                if(!openAppOutput.IsSuccess)
                 {
-                    Logger.E($"[HandleFocusEvent] OPEN_APP failed: {su.ErrorMessage}");
-                    return su;
+                    Logger.E($"[HandleFocusEvent] OPEN_APP failed: {openAppOutput.ErrorMessage}");
+                    return openAppOutput;
                 }
                 else
                 {
