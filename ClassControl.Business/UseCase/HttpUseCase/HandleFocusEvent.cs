@@ -278,9 +278,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             Logger.I($"[HandleFocusEvent] ApplyFocusBlock result - IsSuccess: {result.IsSuccess}, Error: {result.ErrorMessage}");
 
             // Convert NativeUseCaseOutput to CommonEventOutput
-            var commonResult = new CommonEventOutput(result.IsSuccess, result.ErrorMessage, HttpStatusCode.OK);
-
-            return commonResult;
+            return new CommonEventOutput(result.IsSuccess, result.ErrorMessage, HttpStatusCode.OK);
         }
 
         public async Task<CommonEventOutput> RemoveFocusBlock(FocusEvent data)
@@ -293,9 +291,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             Logger.I($"[HandleFocusEvent] RemoveFocusBlock result - IsSuccess: {result.IsSuccess}, Error: {result.ErrorMessage}");
 
             // Convert NativeUseCaseOutput to CommonEventOutput
-            var commonResult = new CommonEventOutput(result.IsSuccess, result.ErrorMessage, HttpStatusCode.OK);
-
-            return commonResult;
+            return new CommonEventOutput(result.IsSuccess, result.ErrorMessage, HttpStatusCode.OK);
         }
 
         public async Task<CommonEventOutput> RemoveFocusLock(FocusEvent data)
