@@ -28,8 +28,7 @@ namespace ClassControl.Business.UseCase.NativeUseCase
             {
                 var result = await Task.Run(() =>
                 {
-                    var launchSuccess = OpenApp(data.data);
-                    return launchSuccess;
+                    return OpenApp(data.data);
                 });
                 return new NativeUseCaseOutput(result, null);
             }
