@@ -68,7 +68,7 @@ namespace ClassControl.Business.UseCase.NativeUseCase
                     return false;
                 }
 
-                var matchedApp = matchResult.BestMatch as AppMatchInfo;
+                var matchedApp = matchResult.BestMatch;
 
                 // Step 3: Launch the app
                 var launchInput = new AppLaunchInput
