@@ -652,7 +652,7 @@ namespace ClassControl.Business.Service
             }
 
             // Check if it's a child window (not a popup or tool window)
-            var style = NativeMethods.GetWindowLongPtr(hWnd, -16);
+            var style = NativeMethods.GetWindowLongPtr(hWnd, NativeMethods.GWL_STYLE);
             if (((int)style.ToInt64() & 0x40000000) != 0)
             {
                 Logger.I($" [ERROR] handler {hWnd} WS_CHILD  window", nameof(IsValidTopLevelWindow), "Service\\OpenAppService.cs", 767);
