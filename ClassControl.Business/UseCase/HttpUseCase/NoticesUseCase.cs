@@ -22,8 +22,7 @@ class NoticesUseCase : HttpUseCase
         {
 
             var noticesTask = _httpTaskFactory.GetHttpTask(HttpTaskType.Notices);
-            var data = GetData();
-            noticesTask.SetBodyObject(data);
+            noticesTask.SetBodyObject(GetData());
 
             var response = await noticesTask.Execute();
 
