@@ -28,8 +28,7 @@ namespace ClassControl.Business.UseCase.NativeUseCase
             {
                 var result = await Task.Run(() =>
                 {
-                    var launchSuccess = OpenApp(data.data);
-                    return launchSuccess;
+                    return OpenApp(data.data);
                 });
                 return new NativeUseCaseOutput(result, null);
             }
@@ -69,7 +68,7 @@ namespace ClassControl.Business.UseCase.NativeUseCase
                     return false;
                 }
 
-                var matchedApp = matchResult.BestMatch as AppMatchInfo;
+                var matchedApp = matchResult.BestMatch;
 
                 // Step 3: Launch the app
                 var launchInput = new AppLaunchInput
