@@ -49,16 +49,7 @@ namespace ClassControl.Common.Toast
                 {
                     try
                     {
-                        SnackBarService.Instance.Show(
-                          message: message,
-                          title: "", // 不显示标题，只显示消息内容
-                          isCloseButtonVisible: false, // 不显示关闭按钮
-                          duration: duration,
-                          targetAppRoot: MainWindow.Current?.Content?.XamlRoot
-                      );
-                    }
-                    catch (Exception)
-                    {
+                        ShowToast(message, duration);
                     }
                     finally
                     {
