@@ -53,7 +53,6 @@ public class Repository : IRepository
     private StudentNoticesDataStore? _studentNoticesStore;
     private DeviceControlClassDataStore? _deviceControlClassDataStore;
     private EnvironmentDataStore _environmentStore;
-    private bool _dataStoreHandlersRegistered;
 
     #endregion
 
@@ -734,8 +733,6 @@ public class Repository : IRepository
     /// </summary>
     private void SetupDataStoreEventHandlers()
     {
-        if (_dataStoreHandlersRegistered) return;
-        _dataStoreHandlersRegistered = true;
         // Navigation Store
         _navigationStore.DataChanged += (sender, e) => TriggerCallbacks(RepositoryCallbackType.NavigationState, ConvertEventArgs(e));
 
@@ -827,9 +824,6 @@ public class Repository : IRepository
 
             // 2. Reinitialize stores and repositories
             InitStoresRepos(dbName);
-
-            // 3. Ensure event handlers for the global stores are registered (once)
-            SetupDataStoreEventHandlers();
 
             Logger.I($"[Repository] Database reinitialized successfully for: {Logger.MaskId(dbName)}");
         }
