@@ -196,22 +196,12 @@ namespace ClassControl.Business.Service
 
             _duration = TimeSpan.FromMinutes(newDurationMinutes);
 
-            // On server sync: re-align initial elapsed and reset stopwatch to prevent UTC drift
-            if (serverUtcNow.HasValue)
-            {
-                _initialElapsed = serverUtcNow.Value - newStartTimeUtc;
-                if (_initialElapsed < TimeSpan.Zero)
-                    _initialElapsed = TimeSpan.Zero;
-                _stopwatch.Restart();
-            }
-            else
-            {
-                // Local UTC fallback when no server time is provided
-                _initialElapsed = DateTime.UtcNow - newStartTimeUtc;
-                if (_initialElapsed < TimeSpan.Zero)
-                    _initialElapsed = TimeSpan.Zero;
-                _stopwatch.Restart();
-            }
+            // Re-align initial elapsed to the new start (server UTC preferred, local UTC fallback) and reset stopwatch to prevent UTC drift
+            var nowUtc = serverUtcNow ?? DateTime.UtcNow;
+            _initialElapsed = nowUtc - newStartTimeUtc;
+            if (_initialElapsed < TimeSpan.Zero)
+                _initialElapsed = TimeSpan.Zero;
+            _stopwatch.Restart();
 
             // Calculate current total elapsed time (based on UTC)
             var elapsed = TotalElapsed;
