@@ -119,10 +119,7 @@ namespace ClassControl.Business.Service
                 _endpointControls = new List<AudioEndpointControl>();
             }
             
-            // Get the default audio device.
-            InitializeAudioDevice();
-            
-            // Create the control for the default audio device.
+            // Get the default audio device and create its control.
             RefreshAudioEndpoints();
         }
 
