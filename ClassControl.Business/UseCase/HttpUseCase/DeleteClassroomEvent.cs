@@ -28,7 +28,7 @@ namespace ClassControl.Business.UseCase.HttpUseCase
             {
                 try
                 {
-                    _repository.RemoveRoomById(data.ClassId);
+                    _repository.RemoveRoomById(classroomDelete.EventTypeValue);
 
                     var navigationState = _repository.GetCurrentState();
                     if(navigationState == NavigationState.JoinedClassControl)

@@ -238,8 +238,9 @@ public class DeviceControlEventTests(InteractionFixture server) : IClassFixture<
         await app.SendAndAckAsync("CLASSROOM_REFRESH", classId: (string)added["id"]!, senderId: teacher);
         Assert.Equal("Art 2", app.Repo.GetRoomById((string)added["id"]!)?.Name);
 
-        await app.SendAndAckAsync("CLASSROOM_DELETED", (string)added["id"]!, (string)added["id"]!, teacher);
+        await app.SendAndAckAsync("CLASSROOM_DELETED", (string)added["id"]!, id, teacher); // the event names the deleted room, sent in the joined class
         Assert.Null(app.Repo.GetRoomById((string)added["id"]!));
+        Assert.NotNull(app.Repo.GetRoomById(id));
     }
 
     [Fact]
