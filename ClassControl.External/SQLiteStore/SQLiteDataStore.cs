@@ -104,7 +104,7 @@ namespace Database.SQLiteStore
         {
             if (_connectionManager.Connection.State != ConnectionState.Open)
             {
-                _connectionManager.Connection.Open();
+                _connectionManager.Open();
             }
         }
 

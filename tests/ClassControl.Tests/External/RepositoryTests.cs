@@ -6,6 +6,7 @@ using ClassControl.Domain.Models;
 using ClassControl.Domain.Models.Classroom;
 using ClassControl.Domain.Models.NativeTask.LockScreen;
 using Database;
+using Microsoft.Data.Sqlite;
 using Microsoft.Extensions.DependencyInjection;
 using Xunit;
 
@@ -186,6 +187,13 @@ public class RepositoryTests : IDisposable
         Assert.Equal("Prod", repo.GetEnvironment());
         repo.SetEnvironment("Stg");
         Assert.Equal("Stg", NewRepository().GetEnvironment());
+
+        // the store opens its database through the connection manager, which turns on WAL (kept in the file)
+        using var file = new SqliteConnection($"Data Source={Path.Combine(_dataDir, "Quavilor", "ClassControl", "UserDatabases", "app_env.db")}");
+        file.Open();
+        using var journalMode = file.CreateCommand();
+        journalMode.CommandText = "PRAGMA journal_mode;";
+        Assert.Equal("wal", journalMode.ExecuteScalar());
     }
 
     [Fact]
