@@ -962,12 +962,15 @@ public static class DialogHelper
             {
                 _currentDialog.Action2ButtonClick += async (s, args) =>
                 {
+                    // The dialog waits for the handler's answer before it closes
+                    var deferral = args.GetDeferral();
                     var shouldClose = await action2Handler.Invoke(_currentDialog, null);
                     if (!shouldClose)
                     {
                         // Cancel the close operation if action2Handler returns false
                         ((dynamic)args).Cancel = true;
                     }
+                    deferral.Complete();
                 };
             }
 
