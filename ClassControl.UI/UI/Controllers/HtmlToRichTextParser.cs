@@ -108,6 +108,14 @@ public static class HtmlToRichTextParser
         if (string.IsNullOrWhiteSpace(text))
             return;
 
+        // <a href> 内的文本是指向其 href 的可点击链接
+        string? href = stack.Count > 0 ? stack.Peek().Href : null;
+        if (href != null && Uri.TryCreate(href.StartsWith("http") ? href : "https://" + href, UriKind.Absolute, out var hrefUri))
+        {
+            paragraph.Inlines.Add(new Hyperlink { Inlines = { new Run { Text = text } }, Foreground = linkBrush, NavigateUri = hrefUri });
+            return;
+        }
+
         // 检测 URL 并转换为可点击链接
         var urlMatches = UrlRegex.Matches(text);
         if (urlMatches.Count > 0)
