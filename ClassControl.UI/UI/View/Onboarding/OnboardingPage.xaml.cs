@@ -27,7 +27,7 @@ public sealed partial class OnboardingPage : Microsoft.UI.Xaml.Controls.Page, ID
     private int _clickCount = 0;
     private CancellationTokenSource _clickResetTokenSource;
     
-    private const int RequiredClicks = 1;
+    private const int RequiredClicks = 5;
     private const int ClickTimeoutMs = 1000;
 
     public OnboardingPage()
